@@ -145,7 +145,7 @@ namespace UnityEngine {
 			if (waitFixed) {
 				return fixedPhase;
 			}
-			return !fixedPhase && Time.frameCount >= resumeFrame && Time.time >= resumeTime;
+			return !fixedPhase && Time.frameCount >= resumeFrame && Time.time >= resumeTime - 1E-05f;
 		}
 
 		internal void advance() {

@@ -108,7 +108,7 @@ namespace UnityEngine {
 			for (Type type = from.GetType(); type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour); type = type.BaseType) {
 				bool engineType = type.Namespace != null && type.Namespace.StartsWith("UnityEngine");
 				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (field.IsNotSerialized || field.IsInitOnly || (!engineType && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)) {
+					if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || (!engineType && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)) {
 						continue;
 					}
 					field.SetValue(to, remap(field.GetValue(from), map));
