@@ -55,6 +55,11 @@ public static class TerrainExample {
 			}
 
 			TrackBuildRTrack track = buildTrack(true, points.ToArray());
+			float[] before = new float[track.realNumberOfPoints * 2];
+			for (int i = 0; i < track.realNumberOfPoints; i++) {
+				before[i * 2] = track[i].position.y;
+				before[i * 2 + 1] = track[i].forwardControlPoint.y;
+			}
 			output.WriteLine("> " + line.Trim());
 			if (words[0] == "merge" && numbers.Length == 0)
 				TrackBuildRTerrain.MergeTerrain(track, terrain);
@@ -70,9 +75,17 @@ public static class TerrainExample {
 			}
 			printHeights(terrain, output);
 			if (words[0] == "conform") {
-				for (int i = 0; i < track.realNumberOfPoints; i++)
-					output.WriteLine(string.Format(CultureInfo.InvariantCulture, "point {0}: y {1:F2}, forward control y {2:F2}, curve start y {3:F2}",
-						i, track[i].position.y, track[i].forwardControlPoint.y, track[i].sampledPoints[0].y));
+				for (int i = 0; i < track.realNumberOfPoints; i++) {
+					TrackBuildRPoint point = track[i];
+					float low = float.MaxValue, high = float.MinValue;
+					foreach (Vector3 sample in point.sampledPoints) {
+						low = Mathf.Min(low, sample.y);
+						high = Mathf.Max(high, sample.y);
+					}
+					output.WriteLine(string.Format(CultureInfo.InvariantCulture,
+						"point {0} at x {1:F0} z {2:F0}: y {3:F2} -> {4:F2}, forward control y {5:F2} -> {6:F2}, its curve's samples at y {7:F2}..{8:F2}",
+						i, point.position.x, point.position.z, before[i * 2], point.position.y, before[i * 2 + 1], point.forwardControlPoint.y, low, high));
+				}
 			}
 			return;
 		}

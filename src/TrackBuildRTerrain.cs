@@ -549,7 +549,7 @@ public class TrackBuildRTerrain {
 			float h = points[yPos, xPos];
 			// This reverses the normalization: the 0..1 height is multiplied by the terrain
 			// height, then the terrain offset and the accuracy lift are applied.
-			point.y = h * terrain.terrainData.size.y - terrainPosition + conformAccuracy;
+			point.y = h * terrain.terrainData.size.y + terrain.transform.position.y + conformAccuracy;
 			curve.position = point;
 
 			Vector3 forwardPoint = curve.forwardControlPoint;
@@ -561,7 +561,7 @@ public class TrackBuildRTerrain {
 			yPos = Mathf.Clamp(yPos, 0, height - 1);
 
 			h = points[yPos, xPos];
-			forwardPoint.y = h * terrain.terrainData.size.y - terrainPosition + conformAccuracy;
+			forwardPoint.y = h * terrain.terrainData.size.y + terrain.transform.position.y + conformAccuracy;
 			curve.forwardControlPoint = forwardPoint;
 
 			// Points are flagged before the single recalculation below, so the curves rebuild from
