@@ -8,6 +8,9 @@ public static class Program {
 			case "terrain":
 				TerrainExample.run(Console.In, Console.Out);
 				return 0;
+			case "race":
+				RaceExample.run(Console.In, Console.Out);
+				return 0;
 		}
 		Console.Error.WriteLine("usage: example terrain|race|garage < input.txt");
 		return 1;

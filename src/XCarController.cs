@@ -861,7 +861,9 @@ public class XCarController : MonoBehaviour {
                 if (skidSound != null) {
                     skidSound.Stop ();
                 }
-                GameUI.instance.resetTip (GameUI.TipType.DriftDis, false);
+                if (!isAI) {
+                    GameUI.instance.resetTip (GameUI.TipType.DriftDis, false);
+                }
                 drawRunFire ();
                 break;
             case CarState.Reverse:
@@ -1122,11 +1124,11 @@ public class XCarController : MonoBehaviour {
                     }
                     floating = false;
                     SetState (CarState.Run);
-                    GameUI.instance.totalFlyTime += curFlyTime;
-                    curFlyTime = 0;
                     if (!isAI) {
+                        GameUI.instance.totalFlyTime += curFlyTime;
                         GameUI.instance.resetTip (GameUI.TipType.FlyTime, false);
                     }
+                    curFlyTime = 0;
                 }
             }
         }
