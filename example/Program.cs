@@ -11,6 +11,9 @@ public static class Program {
 			case "race":
 				RaceExample.run(Console.In, Console.Out);
 				return 0;
+			case "garage":
+				GarageExample.run(Console.In, Console.Out);
+				return 0;
 		}
 		Console.Error.WriteLine("usage: example terrain|race|garage < input.txt");
 		return 1;

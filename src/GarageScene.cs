@@ -188,6 +188,7 @@ public class GarageScene : MonoBehaviour, MsgMediator {
         }
 
         topUiPanel = transform.Find("TOP");
+        buyCarTip = transform.Find("BuyCarTip").gameObject;
 
         initCarPage();
 

@@ -39,7 +39,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void PlayerCarGainsSpeedSteersBrakesAndReverses() {
+	public void playerCarGainsSpeedSteersBrakesAndReverses() {
 		RaceExample.Host host = racing(0f);
 		XCarController player = host.race.player;
 		Assert.Equal(XCarController.CarState.Run, player.state);
@@ -66,7 +66,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void BrakeWhileSteeringDriftsAndFillsTheTank() {
+	public void brakeWhileSteeringDriftsAndFillsTheTank() {
 		RaceExample.Host host = racing(3f);
 		XCarController player = host.race.player;
 		float nitro = RaceExample.nitroOf(player);
@@ -93,7 +93,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void NitroStepsUpBurnsDownAndStops() {
+	public void nitroStepsUpBurnsDownAndStops() {
 		RaceExample.Host host = racing(2f);
 		XCarController player = host.race.player;
 		host.press("nitro", true);
@@ -117,7 +117,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void AIRacersLapDriftAndUseNitro() {
+	public void aIRacersLapDriftAndUseNitro() {
 		RaceExample.Host host = start();
 		XCarController ai = car(host, "AI1");
 		List<XCarController.CarState> seen = states(ai);
@@ -134,7 +134,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void ObstacleCarWakesForTheLeaderHonksHitsThePlayerAndComesBack() {
+	public void obstacleCarWakesForTheLeaderHonksHitsThePlayerAndComesBack() {
 		RaceExample.Host host = racing(5f);
 		XCarController obstacle = car(host, "OBST");
 		Vector3 origin = obstacle.trans.position;
@@ -171,7 +171,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void AWallTurnsAnAICarAlongItAtItsSpeed() {
+	public void aWallTurnsAnAICarAlongItAtItsSpeed() {
 		RaceExample.Host host = racing(4f);
 		XCarController ai = car(host, "AI1");
 		float speed = ai.rigid.velocity.magnitude;
@@ -185,7 +185,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void ACarLeavingTheRoadFloatsEarnsNitroAndLands() {
+	public void aCarLeavingTheRoadFloatsEarnsNitroAndLands() {
 		RaceExample.Host host = racing(6.2f);
 		XCarController player = host.race.player;
 		List<XCarController.CarState> seen = states(player);
@@ -216,7 +216,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void LapsAndRankShowAndTheLastLapEndsTheRace() {
+	public void lapsAndRankShowAndTheLastLapEndsTheRace() {
 		RaceExample.Host host = racing(3f);
 		driveLaps(host, 1);
 		Assert.Equal(1, host.race.player.getCurLap());
@@ -233,7 +233,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void CallsOtherScriptsMakeOnACar() {
+	public void callsOtherScriptsMakeOnACar() {
 		RaceExample.Host host = racing(1f);
 		XCarController player = host.race.player, ai = car(host, "AI1"), ai2 = car(host, "AI2");
 		player.addNitro(200f, Item.ItemType.NitroBlue);
@@ -279,7 +279,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void ButtonsRampTheirValueAndRaiseThePressEvents() {
+	public void buttonsRampTheirValueAndRaiseThePressEvents() {
 		RaceExample.Host host = start();
 		XCarButtonInput brake = host.race.buttons["brake"];
 		host.step();
@@ -307,7 +307,7 @@ public class RaceTests {
 	}
 
 	[Fact]
-	public void AForcedGuideTakesOnlyItsButtonsAndADriftGuideEndsOnBrakeAndSteer() {
+	public void aForcedGuideTakesOnlyItsButtonsAndADriftGuideEndsOnBrakeAndSteer() {
 		RaceExample.Host host = racing(2f);
 		host.guide(GuideItem.GuideType.Drift);
 		host.press("nitro", true);
@@ -336,7 +336,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void StateEventsFireOnARealChangeBeforeTheStateIsWritten() {
+	public void stateEventsFireOnARealChangeBeforeTheStateIsWritten() {
 		RaceExample.Host host = RaceTests.racing(1f);
 		XCarController player = host.race.player;
 		List<string> seen = new List<string>();
@@ -369,7 +369,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void ReverseIsCappedAt20MetresASecondAndSpeedAtTheNitroCeiling() {
+	public void reverseIsCappedAt20MetresASecondAndSpeedAtTheNitroCeiling() {
 		RaceExample.Host host = RaceTests.racing(0f);
 		XCarController player = host.race.player;
 		host.press("brake", true);
@@ -395,7 +395,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void NitroNeedsATankStepsOnceBurnsByStageAndStopsOnBrake() {
+	public void nitroNeedsATankStepsOnceBurnsByStageAndStopsOnBrake() {
 		Engine.Reset();
 		Debug.output = TextWriter.Null;
 		XGlobal.fullNitroStart = true;
@@ -441,7 +441,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void TwentySecondsOfDrivingEarnTwentyNitroAndASafeDriveTip() {
+	public void twentySecondsOfDrivingEarnTwentyNitroAndASafeDriveTip() {
 		RaceExample.Host host = RaceTests.racing(19.9f);
 		XCarController player = host.race.player;
 		GameObject tip = host.race.ui.tips[(int)GameUI.TipType.SafeDrive];
@@ -469,7 +469,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void DriftOverRecoversToRunOrDriftsAgainOnACounterSteer() {
+	public void driftOverRecoversToRunOrDriftsAgainOnACounterSteer() {
 		RaceExample.Host host = RaceTests.racing(3f);
 		XCarController player = drifting(host);
 		Assert.Equal(XCarController.CarState.Drift, player.state);
@@ -517,7 +517,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void StuckSlowCarsFloatingOrFallingCarsAndBackwardAICarsAreReset() {
+	public void stuckSlowCarsFloatingOrFallingCarsAndBackwardAICarsAreReset() {
 		// Held under 2 m/s for more than 60 physics steps.
 		RaceExample.Host host = RaceTests.racing(2f);
 		XCarController player = host.race.player;
@@ -568,7 +568,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void SlowWallScrapesAndCarsPinnedAgainstAWallAreReset() {
+	public void slowWallScrapesAndCarsPinnedAgainstAWallAreReset() {
 		// 60 slow contacts reset the car; a fast contact starts the count again.
 		RaceExample.Host host = RaceTests.racing(2f);
 		XCarController obstacle = host.race.cars["OBST"], ai = host.race.cars["AI1"], ai2 = host.race.cars["AI2"];
@@ -597,7 +597,7 @@ public class RaceRuleTests {
 	}
 
 	[Fact]
-	public void ALapCountsOnlyOnceTheOtherNodesWerePassed() {
+	public void aLapCountsOnlyOnceTheOtherNodesWerePassed() {
 		RaceExample.Host host = RaceTests.racing(1f);
 		XCarController player = host.race.player;
 		player.trans.position = RaceExample.nodes[0];
@@ -634,7 +634,7 @@ public class RaceRuleTests {
 	[InlineData(false, false, 0f, 8)]
 	[InlineData(true, true, 180f, 7)]
 	[InlineData(true, false, 0f, 8)]
-	public void ObstacleCarsTakeTheirWayOnClockwiseAndAnticlockwiseTracks(bool antiClockwise, bool clockwise, float heading, int target) {
+	public void obstacleCarsTakeTheirWayOnClockwiseAndAnticlockwiseTracks(bool antiClockwise, bool clockwise, float heading, int target) {
 		RaceExample.Host host = RaceTests.start(antiClockwise);
 		host.race.obstacle.clockwise = clockwise;
 		host.wait(1f);

@@ -38,7 +38,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void MergeSetsTheRoadCellsToTheRoadHeight() {
+	public void mergeSetsTheRoadCellsToTheRoadHeight() {
 		Terrain terrain;
 		TrackBuildRTrack track = loop(out terrain);
 		TrackBuildRTerrain.MergeTerrain(track, terrain);
@@ -49,7 +49,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void MergeOfOneCurveChangesOnlyItsCells() {
+	public void mergeOfOneCurveChangesOnlyItsCells() {
 		Terrain terrain;
 		TrackBuildRTrack track = loop(out terrain);
 		TrackBuildRTerrain.MergeTerrain(track, terrain, track[0]);
@@ -59,7 +59,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void ConformPutsThePointsOnTheGroundAndResamplesTheCurves() {
+	public void conformPutsThePointsOnTheGroundAndResamplesTheCurves() {
 		Terrain terrain;
 		TrackBuildRTrack track = loop(out terrain);
 		TrackBuildRTerrain.ConformTrack(track, terrain);
@@ -73,7 +73,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void ConformOnARaisedTerrainAddsItsHeight() {
+	public void conformOnARaisedTerrainAddsItsHeight() {
 		Terrain terrain;
 		TrackBuildRTrack track = loop(out terrain);
 		terrain.transform.position = new Vector3(0, 10, 0);
@@ -84,7 +84,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void ResetSetsEverySampleToTheTop() {
+	public void resetSetsEverySampleToTheTop() {
 		Terrain terrain;
 		TrackBuildRTrack track = loop(out terrain);
 		TrackBuildRTerrain.MergeTerrain(track, terrain);
@@ -95,7 +95,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void MergeDropsSamplesOffTheGrid() {
+	public void mergeDropsSamplesOffTheGrid() {
 		// Tracks wholly beside the terrain, left and right: clamped, they would write the border columns.
 		foreach (float x in new float[] { -60, 260 }) {
 			Engine.Reset();
@@ -109,7 +109,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void WhereSectionsCrossTheLowerWins() {
+	public void whereSectionsCrossTheLowerWins() {
 		// Either section written first.
 		foreach (bool lowFirst in new bool[] { true, false }) {
 			Terrain terrain;
@@ -121,7 +121,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void MarginBlendsTowardTheEdgeHeightAndNeverOverRoad() {
+	public void marginBlendsTowardTheEdgeHeightAndNeverOverRoad() {
 		Terrain terrain;
 		TrackBuildRTrack track = loop(out terrain);
 		TrackBuildRTerrain.MergeTerrain(track, terrain);
@@ -159,7 +159,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void AnUntouchedCellIsFilledOnlyFromTwoEditedNeighboursAndNeverOnTheBorder() {
+	public void anUntouchedCellIsFilledOnlyFromTwoEditedNeighboursAndNeverOnTheBorder() {
 		// One sample every 10 units; a zero-width road at 30 (edited to 29.8) on the cells (c, c), c = 0..6.
 		Engine.Reset();
 		Terrain terrain = TerrainExample.buildTerrain(90, 40, 90, 9, 0.5f);
@@ -179,7 +179,7 @@ public class TerrainTests {
 	}
 
 	[Fact]
-	public void ConformClampsPointsOffTheTerrainToItsEdge() {
+	public void conformClampsPointsOffTheTerrainToItsEdge() {
 		Engine.Reset();
 		Terrain terrain = TerrainExample.buildTerrain(200, 40, 200, 65, 0.5f);
 		float[,] heights = terrain.terrainData.GetHeights(0, 0, 65, 65);

@@ -1,0 +1,331 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+// The host's part for the garage: builds the garage scene as Unity loads it, feeds it the user's lines and prints the screen.
+public static class GarageExample {
+    static readonly string[] stats = {"TopSpeed", "Acc", "NosSpeed", "Handle"};
+
+    static GameObject node(Transform parent, string path, bool active = true) {
+        Transform t = parent;
+        foreach (string name in path.Split('/')) {
+            Transform next = t.Find(name);
+            if (next == null) {
+                next = new GameObject(name).transform;
+                next.SetParent(t, false);
+            }
+            t = next;
+        }
+        t.gameObject.SetActive(active);
+        return t.gameObject;
+    }
+
+    static Text text(Transform parent, string path) {
+        return node(parent, path).AddComponent<Text>();
+    }
+
+    static T dlg<T>(Transform canvas, string name, params string[] texts) where T : BaseDlg {
+        GameObject go = node(canvas, name, false);
+        foreach (string t in texts) {
+            text(go.transform, t);
+        }
+        return go.AddComponent<T>();
+    }
+
+    static UIProgressBar bar(Transform parent, string name, bool withNum) {
+        GameObject go = node(parent, name);
+        node(go.transform, "Fill");
+        if (withNum) {
+            text(go.transform, "Text-Num");
+        }
+        return go.AddComponent<UIProgressBar>();
+    }
+
+    static GarageScene.GarageCameraSet cam(Vector3 pos, Vector3 angle) {
+        return new GarageScene.GarageCameraSet {localPos = pos, localAngle = angle};
+    }
+
+    // a blank car model: its body, blob shadow, wheels and tails
+    static GameObject carPrefab(string name) {
+        GameObject car = new GameObject("Car_" + name);
+        car.SetActive(false);
+        var inGarage = car.AddComponent<CarInGarage>();
+        inGarage.bodyRenderer = node(car.transform, "Body").AddComponent<MeshRenderer>();
+        node(car.transform, "Shadow").AddComponent<Projector>();
+        for (int i = 0; i < 3; i++) {
+            node(car.transform, "Wheel" + i, i == 0);
+            node(car.transform, "Tail" + i, i == 0);
+        }
+        car.SetActive(true);
+        Engine.MakePrefab(car);
+        return car;
+    }
+
+    // the game's global objects (once), then the garage scene, active; the player loop has not run yet
+    public static GarageScene build() {
+        if (XGlobal.instance == null) {
+            GameObject global = new GameObject("Global");
+            global.SetActive(false);
+            global.AddComponent<XGameConfigs>();
+            global.AddComponent<XGlobal>();
+            UnityEngine.Object.DontDestroyOnLoad(global);
+            global.SetActive(true);
+        }
+        foreach (XGameConfigs.Car car in XGameConfigs.instance.cars) {
+            if (car.standard == null) {
+                car.standard = carPrefab(car.name);
+            }
+        }
+
+        GameObject canvasGo = new GameObject("GarageUI");
+        canvasGo.SetActive(false);
+        Transform c = canvasGo.transform;
+        canvasGo.AddComponent<GraphicRaycaster>();
+        GarageScene g = canvasGo.AddComponent<GarageScene>();
+
+        GameObject sceneRoot = new GameObject("SceneRoot");
+        g.sceneRoot = sceneRoot;
+        g.carRoot = node(sceneRoot.transform, "CarRoot").transform;
+        g.Maincam = node(sceneRoot.transform, "Main Camera").AddComponent<Camera>();
+        g.Maincam.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
+        g.uiLoadingCanvas = new GameObject("LoadingCanvas");
+
+        // the top bar: purse, stars, VIP and the popup buttons
+        g.goldNum = text(c, "TOP/Gold");
+        g.diamondNum = text(c, "TOP/Diamond");
+        g.totalStar = text(c, "TOP/Star");
+        g.vipNum = text(c, "TOP/vip/Level");
+        node(c, "TOP/Btn-MoneyAdd");
+        node(c, "TOP/Btn-DiamondAdd");
+        node(c, "TOP/BG/BG-Bottom/BtnMission/New", false);
+        foreach (string btn in new[] {"BtnShop", "BtnDailyLogin", "GIFTS", "Btn-CDKEY"}) {
+            node(c, "TOP/BG/BG-Bottom/" + btn);
+        }
+        g.promotionRawImg = node(c, "TOP/BG/BG-Bottom/Promotion").AddComponent<RawImage>();
+
+        // the garage's views
+        Transform garage = node(c, "Garage").transform;
+        g.uiGarage = garage.gameObject;
+        g.uiOperateMenu = node(garage, "OperateMenu");
+        Transform menu = g.uiOperateMenu.transform;
+        node(menu, "MenuList/Btn-Color");
+        node(menu, "MenuList/Btn-Upgrade/New");
+        node(menu, "MenuList/Btn-Maintain/New");
+        text(menu, "CarLocked/Btn-BuyGold/Text");
+        text(menu, "CarLocked/Btn-BuyDiamond/Text");
+        node(menu, "CarLocked/Btn-DailyCar");
+        node(menu, "Others/Icon-Lock");
+        node(menu, "NeedsMaintain", false);
+
+        g.uiOperateUpgrade = node(garage, "OperateUpgrade", false);
+        Transform up = g.uiOperateUpgrade.transform;
+        foreach (string st in stats) {
+            string b = "UpgradeList/Btn-" + st + "/";
+            foreach (string t in new[] {"Lab-Level", "Lab- After", "Icon-Gold/Lab-Price", "Icon-Diamond/Lab-Price", "Max/Lab-Before"}) {
+                text(up, b + t);
+            }
+            node(up, b + "upgrade", false);
+        }
+        text(up, "Icon/Price");
+        node(up, "Btn-FullUpgrade");
+        g.upgradeTopSpd = bar(up, "Bars/TopSpeed", false);
+        g.upgradeAcc = bar(up, "Bars/Acc", false);
+        g.upgradeNosSpd = bar(up, "Bars/NosSpeed", false);
+        g.upgradeHandle = bar(up, "Bars/Handle", false);
+
+        g.uiCarArgument = node(garage, "CarArgument");
+        g.uiCarArgument.AddComponent<Animator>();
+        g.uiTopSpd = bar(g.uiCarArgument.transform, "TopSpeed", true);
+        g.uiAcc = bar(g.uiCarArgument.transform, "Acc", true);
+        g.uiNosSpd = bar(g.uiCarArgument.transform, "NosSpeed", true);
+        g.uiHandle = bar(g.uiCarArgument.transform, "Handle", true);
+
+        g.uiCarTitle = node(garage, "CarTitle");
+        text(g.uiCarTitle.transform, "BG-CarName/Name");
+        text(g.uiCarTitle.transform, "BG-CarValue/Text-Value");
+        text(g.uiCarTitle.transform, "BG-CarValue/Text-Range");
+
+        g.carPagePanel = node(garage, "CarPages").transform;
+        g.carPage0 = node(g.carPagePanel, "Page").transform;
+        node(g.carPage0, "Check", false);
+        g.eventBtn = node(garage, "Btn-Event").AddComponent<Button>();
+        node(g.eventBtn.transform, "Network");
+        g.carRoot.gameObject.AddComponent<DragRotate>().dragRegion = node(garage, "DragRegion").transform;
+
+        // the other screens and the dialogs, hidden
+        g.uiMainMenu = dlg<UIMainMenu>(c, "MainMenu", "Gold", "Diamond");
+        g.uiSelectLevel = dlg<UISelectLevel>(c, "SelectLevel");
+        g.uiSelectMatch = dlg<UISelectMatch>(c, "SelectMatch");
+        g.adToolPanel = node(c, "AdToolPanel", false).transform;
+        node(g.adToolPanel, "Panel/ADcard").AddComponent<Animator>();
+        text(g.adToolPanel, "Panel/ADcard/Front/Text").text = "Watch an ad: full nitro at the start";
+        text(g.adToolPanel, "Panel/Guide /Text").text = "Tap the card";
+        g.driverInfo = dlg<DriverInfo>(c, "DriverInfo");
+        g.maintainTimerDlg = dlg<MaintainTimerDlg>(c, "MaintainTimer");
+        g.missionDlg = dlg<MissionDlg>(c, "Mission");
+        node(g.missionDlg.transform, "Content");
+        node(g.missionDlg.transform, "New", false);
+        g.shopDlg = dlg<ShopDlg>(c, "Shop", "Vip/Level", "CarGift/Gift1", "CarGift/Gift2", "CarGift/Gift3", "CarGift/Gift4");
+        node(g.shopDlg.transform, "Diamond");
+        g.loginRewardDlg = dlg<LoginRewardDlg>(c, "LoginReward", "Day", "Reward");
+        g.freeCoinDlg = dlg<FreeCoinDlg>(c, "FreeCoin");
+        g.setting = dlg<SettingDlg>(c, "Setting");
+        g.rankDlg = dlg<RankDlg>(c, "Rank", "List");
+        g.changeNameDlg = dlg<ChangeNameDlg>(c, "ChangeName");
+        g.maintainDlg = dlg<MaintainDlg>(c, "Maintain", "Wear");
+        g.noticeDlg = dlg<NoticeDlg>(c, "Notice", "Content");
+        g.cdKeyDlg = dlg<CDKeyDlg>(c, "CDKey");
+        g.activeSaleDlg = dlg<ActiveSaleDlg>(c, "ActiveSale");
+        g.carSaleDlg = dlg<CarSaleDlg>(c, "CarSale", "Name", "Price");
+        g.modShopDlg = dlg<ModShopDlg>(c, "ModShop", "Color", "Wheel", "Tail");
+        g.eventRacingDlg = dlg<EventRacingDlg>(c, "EventRacing", "List/Events", "Detail/Match", "Detail/Car");
+        node(g.eventRacingDlg.transform, "Reward");
+
+        GameObject tip = node(c, "BuyCarTip", false);
+        node(tip.transform, "Diamond");
+        node(tip.transform, "Gold");
+        text(tip.transform, "Price");
+        node(tip.transform, "GetNow");
+        node(tip.transform, "Later");
+        GameObject sysTip = node(c, "SystemTip", false);
+        TipManager tipMgr = sysTip.AddComponent<TipManager>();
+        tipMgr.tipPanel = node(sysTip.transform, "Tip", false);
+        tipMgr.tipText = text(tipMgr.tipPanel.transform, "Text");
+        g.waitMask = node(c, "WaitMask", false);
+        g.BlurBG = node(c, "BlurBG", false);
+
+        g.normalCam = cam(new Vector3(0f, 2f, -8f), new Vector3(10f, 0f, 0f));
+        g.upgradeCarCam = cam(new Vector3(3f, 1.5f, -6f), new Vector3(8f, -25f, 0f));
+        g.eventRacingCam = cam(new Vector3(-3f, 2f, -7f), new Vector3(10f, 20f, 0f));
+        g.eventDetailtCam = cam(new Vector3(0f, 1f, -5f), new Vector3(5f, 0f, 0f));
+
+        canvasGo.SetActive(true);
+        return g;
+    }
+
+    // the object of that name in the garage, hidden ones too
+    public static GameObject findButton(GarageScene g, string name) {
+        return g.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+    }
+
+    // a GarageScene handler, called as its button would: "onUpgradeCar 2", "commonClick BtnShop"
+    public static void callHandler(GarageScene g, string[] words) {
+        MethodInfo m = typeof(GarageScene).GetMethod(words[0]);
+        ParameterInfo[] ps = m.GetParameters();
+        object[] args = new object[ps.Length];
+        for (int i = 0; i < ps.Length; i++) {
+            Type t = ps[i].ParameterType;
+            string w = i + 1 < words.Length ? words[i + 1] : null;
+            if (w == null) {
+                args[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
+            } else if (t == typeof(GameObject)) {
+                args[i] = findButton(g, w);
+            } else if (t.IsEnum) {
+                args[i] = Enum.Parse(t, w);
+            } else {
+                args[i] = Convert.ChangeType(w, t);
+            }
+        }
+        m.Invoke(g, args);
+    }
+
+    // "msg TYPE [ARG]" as another screen sends it: a number, true/false, or text
+    public static void sendMsg(string[] words) {
+        object body = null;
+        if (words.Length > 2) {
+            string arg = string.Join(" ", words.Skip(2));
+            int n;
+            bool b;
+            body = int.TryParse(arg, out n) ? n : bool.TryParse(arg, out b) ? b : (object)arg;
+        }
+        MsgFacade.sendMsg((MsgFacade.MsgType)Enum.Parse(typeof(MsgFacade.MsgType), words[1]), body);
+    }
+
+    static string path(Transform t, Transform root) {
+        string p = t.name;
+        while (t.parent != null && t.parent != root) {
+            t = t.parent;
+            p = t.name + "/" + p;
+        }
+        return p;
+    }
+
+    // the active panels and dialogs, each active Text with its text, the stat bars and the car on the stand
+    public static void printScreen(GarageScene g, TextWriter output) {
+        if (SceneManager.loadedScene != null) {
+            output.WriteLine("scene loaded: " + SceneManager.loadedScene);
+            SceneManager.loadedScene = null;
+        }
+        if (!g.gameObject.activeInHierarchy) {
+            output.WriteLine("garage closed");
+            return;
+        }
+        var containers = new List<Transform> {g.transform, g.uiGarage.transform, g.uiOperateMenu.transform};
+        containers.AddRange(g.GetComponentsInChildren<BaseDlg>().Select(d => d.transform));
+        var panels = new List<string>();
+        foreach (Transform parent in containers) {
+            for (int i = 0; i < parent.childCount; i++) {
+                Transform t = parent.GetChild(i);
+                bool shows = t.childCount == 0 || t.GetComponentsInChildren<Transform>().Length > 1;
+                if (t.gameObject.activeInHierarchy && shows && t.GetComponent<Text>() == null && !t.name.StartsWith("Btn")) {
+                    panels.Add(path(t, g.transform));
+                }
+            }
+        }
+        output.WriteLine("panels: " + string.Join(", ", panels));
+        foreach (Text t in g.GetComponentsInChildren<Text>()) {
+            if (t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text)) {
+                output.WriteLine("  " + path(t.transform, g.transform) + ": " + t.text.Replace("\n", " | "));
+            }
+        }
+        foreach (UIProgressBar b in g.GetComponentsInChildren<UIProgressBar>()) {
+            if (b.gameObject.activeInHierarchy) {
+                output.WriteLine(string.Format("  bar {0}: {1:0.00}", path(b.transform, g.transform), b.Value / b.MaxValue));
+            }
+        }
+        if (g.sceneRoot.activeInHierarchy && g.currentCar != null) {
+            string parts = string.Join(" ", g.currentCar.GetComponentsInChildren<Transform>()
+                .Where(t => t.name.StartsWith("Wheel") || t.name.StartsWith("Tail")).Select(t => t.name));
+            Color col = g.currentCar.bodyRenderer.material.color;
+            output.WriteLine(string.Format("  car: {0}, color ({1:0.##}, {2:0.##}, {3:0.##}), {4}",
+                XGameConfigs.instance.cars[g.curCarIdx].name, col.r, col.g, col.b, parts));
+        }
+    }
+
+    public static void run(TextReader input, TextWriter output) {
+        Engine.Reset();
+        Debug.output = output;
+        GarageScene.firstStart = true;
+        SceneManager.loadedScene = null;
+        output.WriteLine("> start");
+        GarageScene g = build();
+        Engine.Run(1f);
+        printScreen(g, output);
+        string line;
+        while ((line = input.ReadLine()) != null) {
+            string[] words = line.Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) {
+                continue;
+            }
+            output.WriteLine("> " + line);
+            if (words[0] == "restart") {
+                Engine.ClearScene();
+                g = build();
+            } else if (words[0] == "msg" && words.Length > 1 && (words[1] == "PaySuccess" || words[1].StartsWith("GetFree") && words[1].EndsWith("Success"))) {
+                // payments and ad rewards come only from the billing and ad stand-ins, which say no
+                output.WriteLine("refused: " + words[1] + " comes only from the billing or ad service");
+            } else if (words[0] == "msg") {
+                sendMsg(words);
+            } else {
+                callHandler(g, words);
+            }
+            Engine.Run(1f);
+            printScreen(g, output);
+        }
+    }
+}

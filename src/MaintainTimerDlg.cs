@@ -1,0 +1,6 @@
+public class MaintainTimerDlg : BaseDlg {
+    // the car's repair is done: the timer goes away
+    public void repairComplete(int carIdx) {
+        hide(null);
+    }
+}
