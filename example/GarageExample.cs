@@ -158,7 +158,7 @@ public static class GarageExample {
         g.carRoot.gameObject.AddComponent<DragRotate>().dragRegion = node(garage, "DragRegion").transform;
 
         // the other screens and the dialogs, hidden
-        g.uiMainMenu = dlg<UIMainMenu>(c, "MainMenu", "Gold", "Diamond");
+        g.uiMainMenu = dlg<UIMainMenu>(c, "MainMenu");
         g.uiSelectLevel = dlg<UISelectLevel>(c, "SelectLevel");
         g.uiSelectMatch = dlg<UISelectMatch>(c, "SelectMatch");
         g.adToolPanel = node(c, "AdToolPanel", false).transform;
@@ -208,14 +208,19 @@ public static class GarageExample {
         return g;
     }
 
-    // the object of that name in the garage, hidden ones too
+    // the button of that name the player can press: shown, and interactable where it has a Button; else null
     public static GameObject findButton(GarageScene g, string name) {
-        return g.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+        Transform t = g.GetComponentsInChildren<Transform>().FirstOrDefault(x => x.name == name);
+        Button b = t == null ? null : t.GetComponent<Button>();
+        return t == null || b != null && !b.interactable ? null : t.gameObject;
     }
 
-    // a GarageScene handler, called as its button would: "onUpgradeCar 2", "commonClick BtnShop"
-    public static void callHandler(GarageScene g, string[] words) {
+    // a GarageScene handler, called as its button would: "onUpgradeCar 2", "commonClick BtnShop"; null, or why it was not called
+    public static string callHandler(GarageScene g, string[] words) {
         MethodInfo m = typeof(GarageScene).GetMethod(words[0]);
+        if (m == null || m.Name == "handleMsg") {
+            return words[0] + " is not a button handler";
+        }
         ParameterInfo[] ps = m.GetParameters();
         object[] args = new object[ps.Length];
         for (int i = 0; i < ps.Length; i++) {
@@ -225,6 +230,9 @@ public static class GarageExample {
                 args[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
             } else if (t == typeof(GameObject)) {
                 args[i] = findButton(g, w);
+                if (args[i] == null) {
+                    return "no button " + w + " on the screen";
+                }
             } else if (t.IsEnum) {
                 args[i] = Enum.Parse(t, w);
             } else {
@@ -232,6 +240,35 @@ public static class GarageExample {
             }
         }
         m.Invoke(g, args);
+        return null;
+    }
+
+    // "level BIG SUB": the match the player picks on the select screens; null, or why not
+    static string pickMatch(GarageScene g, string[] words) {
+        int big, sub;
+        XGameConfigs.MatchLevel[] levels = XGameConfigs.instance.matchLevels;
+        if (!g.uiSelectLevel.isShow && !g.uiSelectMatch.isShow) {
+            return "the select screens are not shown";
+        }
+        if (words.Length != 3 || !int.TryParse(words[1], out big) || !int.TryParse(words[2], out sub)
+            || big < 0 || big >= levels.Length || sub < 0 || sub >= levels[big].matches.Length) {
+            return "no such match";
+        }
+        XGlobal.curBigLv = big;
+        XGlobal.curSubLv = sub;
+        return null;
+    }
+
+    // a message type by its plain name, not a number or a list; payments and ad rewards come only from their services
+    static string refusedMsg(string[] words) {
+        if (words.Length < 2 || !Enum.IsDefined(typeof(MsgFacade.MsgType), words[1])) {
+            return "no message type " + (words.Length < 2 ? string.Empty : words[1]);
+        }
+        string name = ((MsgFacade.MsgType)Enum.Parse(typeof(MsgFacade.MsgType), words[1])).ToString();
+        if (name == "PaySuccess" || name.StartsWith("GetFree") && name.EndsWith("Success")) {
+            return name + " comes only from the billing or ad service";
+        }
+        return null;
     }
 
     // "msg TYPE [ARG]" as another screen sends it: a number, true/false, or text
@@ -316,13 +353,18 @@ public static class GarageExample {
             if (words[0] == "restart") {
                 Engine.ClearScene();
                 g = build();
-            } else if (words[0] == "msg" && words.Length > 1 && (words[1] == "PaySuccess" || words[1].StartsWith("GetFree") && words[1].EndsWith("Success"))) {
-                // payments and ad rewards come only from the billing and ad stand-ins, which say no
-                output.WriteLine("refused: " + words[1] + " comes only from the billing or ad service");
             } else if (words[0] == "msg") {
-                sendMsg(words);
+                string refused = refusedMsg(words);
+                if (refused != null) {
+                    output.WriteLine("refused: " + refused);
+                } else {
+                    sendMsg(words);
+                }
             } else {
-                callHandler(g, words);
+                string refused = words[0] == "level" ? pickMatch(g, words) : callHandler(g, words);
+                if (refused != null) {
+                    output.WriteLine("refused: " + refused);
+                }
             }
             Engine.Run(1f);
             printScreen(g, output);

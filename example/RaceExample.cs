@@ -260,6 +260,8 @@ public static class RaceExample {
 				} else {
 					c.self.SendMessage("OnCollisionExit", collision(c.self, c.other), SendMessageOptions.DontRequireReceiver);
 					contacts.Remove(c);
+					if (c.other.CompareTag("RoadSide"))
+						UnityEngine.Object.Destroy(c.other);
 				}
 			}
 			foreach (KeyValuePair<string, XCarController> car in race.cars) {
@@ -333,6 +335,11 @@ public static class RaceExample {
 			hit(t.gameObject, wall, steps);
 		}
 
+		// The car knocked down `metres` below where it is (under the road), as a bump off the track would.
+		public void drop(string car, float metres) {
+			race.cars[car].trans.position += Vector3.down * metres;
+		}
+
 		public void hitCar(string car, string other, int steps) {
 			hit(race.cars[car].gameObject, race.cars[other].gameObject, steps);
 			hit(race.cars[other].gameObject, race.cars[car].gameObject, steps);
@@ -375,8 +382,8 @@ public static class RaceExample {
 		return float.Parse(s, CultureInfo.InvariantCulture);
 	}
 
-	// Input lines: wait S | press B | release B | hit wall CAR [STEPS [ANGLE]] | hit car CAR OTHER [STEPS] | guide Drift|Nitro
-	// | call CAR METHOD [ARGS] (B: left, right, brake, nitro; CAR: YOU, AI1, AI2, OBST).
+	// Input lines: wait S | press B | release B | hit wall CAR [STEPS [ANGLE]] | hit car CAR OTHER [STEPS] | drop CAR METRES
+	// | guide Drift|Nitro | call CAR METHOD [ARGS] (B: left, right, brake, nitro; CAR: YOU, AI1, AI2, OBST).
 	public static void run(TextReader input, TextWriter output) {
 		Engine.Reset();
 		Debug.output = output;
@@ -397,6 +404,8 @@ public static class RaceExample {
 				host.hitWall(w[2], w.Length > 3 ? int.Parse(w[3]) : 5, w.Length > 4 ? number(w[4]) : 30f);
 			else if (w[0] == "hit" && w[1] == "car")
 				host.hitCar(w[2], w[3], w.Length > 4 ? int.Parse(w[4]) : 5);
+			else if (w[0] == "drop")
+				host.drop(w[1], number(w[2]));
 			else if (w[0] == "guide")
 				host.guide((GuideItem.GuideType)Enum.Parse(typeof(GuideItem.GuideType), w[1]));
 			else if (w[0] == "call")

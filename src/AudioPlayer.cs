@@ -12,7 +12,6 @@ public class AudioPlayer : MonoBehaviour {
 	public float soundVolume = 1f;
 
 	[HideInInspector] public string lastSound;
-	[HideInInspector] public string lastMusic;
 
 	AudioSource musicSource;
 	AudioSource soundSource;
@@ -57,7 +56,6 @@ public class AudioPlayer : MonoBehaviour {
 	}
 
 	public void playMusic(string name) {
-		lastMusic = name;
 		musicSource.clip = Resources.Load<AudioClip>(name);
 		musicSource.volume = musicVolume;
 		if (musicOn) {

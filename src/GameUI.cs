@@ -50,6 +50,7 @@ public class GameUI : MonoBehaviour {
 
 	float nitroShown;
 	float nitroTarget;
+	Coroutine[] tipTimers = new Coroutine[4];
 
 	void Awake() {
 		instance = this;
@@ -73,7 +74,10 @@ public class GameUI : MonoBehaviour {
 		GameObject tip = tips[(int)type];
 		tip.SetActive(show);
 		if (show && (type == TipType.SafeDrive || type == TipType.PerfectNitro)) {
-			StartCoroutine(DelayInvoke.start(() => {
+			if (tipTimers[(int)type] != null) {
+				StopCoroutine(tipTimers[(int)type]);
+			}
+			tipTimers[(int)type] = StartCoroutine(DelayInvoke.start(() => {
 				tip.SetActive(false);
 			}, tipShowTime));
 		}

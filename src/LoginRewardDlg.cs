@@ -19,7 +19,7 @@ public class LoginRewardDlg : BaseDlg {
         new LoginRewardSet {reward1Type = LoginRewardType.Gold, reward1Num = 5000},
         new LoginRewardSet {reward1Type = LoginRewardType.Diamond, reward1Num = 20},
         new LoginRewardSet {reward1Type = LoginRewardType.Gold, reward1Num = 10000},
-        new LoginRewardSet {reward1Type = LoginRewardType.Car, reward1Num = 3, rewardCarName = "Mustang GT"},
+        new LoginRewardSet {reward1Type = LoginRewardType.Car, reward1Num = 3, rewardCarName = "Storm GT"},
     };
 
     LoginRewardSet todaySet() {

@@ -56,12 +56,14 @@ public class RaceScene : MonoBehaviour {
 		if (!GameUI.isReady) {
 			return;
 		}
+		int n = XRoadSystem.instance.pathNodes.Length;
 		foreach (XCarController carEngine in racers) {
-			int lastTarget;
-			if (lastTargets.TryGetValue(carEngine, out lastTarget) && lastTarget == 0 && carEngine.curTargetIdx != 0) {
+			// The target passed node 0 going forward (a reset may skip nodes).
+			int last, cur = carEngine.curTargetIdx;
+			if (lastTargets.TryGetValue(carEngine, out last) && cur != 0 && (cur < last || last == 0) && (cur - last + n) % n < n / 2) {
 				carEngine.updateLap(1);
 			}
-			lastTargets[carEngine] = carEngine.curTargetIdx;
+			lastTargets[carEngine] = cur;
 		}
 		rankedRacers.RemoveAll(carEngine => carEngine.eliminated);
 		rankedRacers.Sort(compareProgress);

@@ -3,11 +3,8 @@ using UnityEngine;
 public class ShopDlg : BaseDlg {
     public enum ShopTabState {Diamond, Vip, CarGift}
 
-    public ShopTabState curTab = ShopTabState.Diamond;
-
     // one tab page a state, named after it
     public void setShopTab(ShopTabState tab) {
-        curTab = tab;
         foreach (ShopTabState st in System.Enum.GetValues(typeof(ShopTabState))) {
             transform.Find(st.ToString()).gameObject.SetActive(st == tab);
         }

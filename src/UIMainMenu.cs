@@ -10,26 +10,12 @@ public class UIMainMenu : BaseDlg, MsgMediator {
         MsgFacade.removeMediator(this);
     }
 
-    public override void show(Action action) {
-        updateNums();
-        base.show(action);
-    }
-
     // back at the main menu leaves the game
     public void onBack() {
         Application.Quit();
     }
 
+    // none of the garage's messages is for the main menu
     public void handleMsg(MsgFacade.MsgType msgId, object body, Action action) {
-        switch (msgId) {
-            case MsgFacade.MsgType.UpdateNums:
-                updateNums();
-                break;
-        }
-    }
-
-    void updateNums() {
-        setText("Gold", LocalDB.gold.ToString());
-        setText("Diamond", LocalDB.diamond.ToString());
     }
 }

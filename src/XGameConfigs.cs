@@ -64,15 +64,15 @@ public class XGameConfigs : MonoBehaviour {
 
     public List<Car> cars = new List<Car> {
         newCar("Falcon", CarRange.A, PriceType.Gold, 5000, PriceType.Gold, 20000, PriceType.Gold, 180f, 6.5f, 220f, 5f),
-        newCar("Viper", CarRange.A, PriceType.Gold, 20000, PriceType.Gold, 40000, PriceType.Gold, 195f, 6f, 235f, 5.5f),
-        newCar("Stingray", CarRange.B, PriceType.Diamond, 150, PriceType.Diamond, 120, PriceType.Gold, 215f, 5.5f, 255f, 6f),
-        newCar("Mustang GT", CarRange.B, PriceType.DailyGift, 0, PriceType.Diamond, 150, PriceType.Gold, 225f, 5f, 265f, 6.5f),
+        newCar("Vortex", CarRange.A, PriceType.Gold, 20000, PriceType.Gold, 40000, PriceType.Gold, 195f, 6f, 235f, 5.5f),
+        newCar("Blade", CarRange.B, PriceType.Diamond, 150, PriceType.Diamond, 120, PriceType.Gold, 215f, 5.5f, 255f, 6f),
+        newCar("Storm GT", CarRange.B, PriceType.DailyGift, 0, PriceType.Diamond, 150, PriceType.Gold, 225f, 5f, 265f, 6.5f),
         newCar("Phantom", CarRange.C, PriceType.Money, 0, PriceType.Diamond, 250, PriceType.Diamond, 245f, 4.5f, 290f, 7f),
         newCar("Thunder", CarRange.C, PriceType.Diamond, 500, PriceType.Diamond, 300, PriceType.Diamond, 255f, 4f, 300f, 7.5f),
     };
 
     public MatchLevel[] matchLevels = {
-        new MatchLevel {saleCarName = "Stingray", matches = new[] {
+        new MatchLevel {saleCarName = "Blade", matches = new[] {
             new Match {type = MatchType.Race, lap = 2, scene = "LV1_01_City", newRankTag = "rank_1_1"},
             new Match {type = MatchType.Elimination, lap = 3, scene = "LV1_02_Desert", needCarRange = CarRange.A, newRankTag = "rank_1_2"},
             new Match {type = MatchType.TestDrive, lap = 1, scene = "LV1_03_Snow", needCarIdx = 4, newRankTag = "rank_1_3"},

@@ -15,9 +15,9 @@ public class XGlobal : MonoBehaviour {
         public static readonly Color RACER_MAP_COLOR = Color.red;
         public static readonly Color PLAYER_MAP_COLOR = Color.green;
         public const string CarGift1Name = "Phantom";
-        public static readonly string[] CarGift2Name = {"Viper", "Stingray", "Falcon"};
-        public static readonly string[] CarGift3Name = {"Stingray", "Phantom", "Viper"};
-        public static readonly string[] CarGift4Name = {"Thunder", "Phantom", "Stingray"};
+        public static readonly string[] CarGift2Name = {"Vortex", "Blade", "Falcon"};
+        public static readonly string[] CarGift3Name = {"Blade", "Phantom", "Vortex"};
+        public static readonly string[] CarGift4Name = {"Thunder", "Phantom", "Blade"};
     }
 
     [System.Serializable]

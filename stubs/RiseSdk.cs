@@ -6,7 +6,7 @@ public class RiseSdk {
     static RiseSdk instance;
     public static RiseSdk Instance { get { return instance ?? (instance = new RiseSdk()); } }
 
-    // only a test sets this, to have rewarded ads reward
+    // only a test sets this, to have the next rewarded ad reward
     public bool rewardAd;
 
     void log(string call) {
@@ -24,7 +24,9 @@ public class RiseSdk {
     public void CloseBanner() { log("CloseBanner()"); }
 
     public void ShowRewardAd(string tag, Action<bool> onResult) {
-        log("ShowRewardAd(" + tag + ") -> " + (rewardAd ? "rewarded" : "not rewarded"));
-        onResult(rewardAd);
+        bool rewarded = rewardAd;
+        rewardAd = false;
+        log("ShowRewardAd(" + tag + ") -> " + (rewarded ? "rewarded" : "not rewarded"));
+        onResult(rewarded);
     }
 }

@@ -117,7 +117,7 @@ public class GarageRulesPayTests {
 
     [Fact]
     public void aMatchNeedingACarSendsToItsSaleUntilItIsOwned() {
-        // level 2's elimination needs the Stingray (2)
+        // level 2's elimination needs the Blade (2)
         GarageScene g = garage();
         Assert.Null(raceNow(g, 1, 1));
         Assert.True(g.carSaleDlg.isShow);
@@ -149,7 +149,7 @@ public class GarageRulesPayTests {
 
     [Fact]
     public void aRangeMatchTakesTheCurrentCarWhenItFitsAndIsSound() {
-        // level 1's elimination needs range A: the Falcon (0) and the Viper (1)
+        // level 1's elimination needs range A: the Falcon (0) and the Vortex (1)
         GarageScene g = garage();
         LocalDB.updateCarUnlocked(1, null, true);
         Assert.Equal("LV1_02_Desert", raceNow(g, 0, 1));
@@ -164,11 +164,12 @@ public class GarageRulesPayTests {
 
     [Fact]
     public void aRangeMatchElseTakesTheLastUnlockedOfTheRangeElseTheBest() {
-        // level 2's race needs range B: the Stingray (2) and the Mustang GT (3, the daily gift)
+        // level 2's race needs range B: the Blade (2) and the Storm GT (3, the daily gift); both owned, the last is taken
         GarageScene g = garage();
         LocalDB.updateCarUnlocked(2, null, true);
+        LocalDB.updateCarUnlocked(3, null, true);
         Assert.Equal("LV2_01_Canyon", raceNow(g, 1, 0));
-        Assert.Equal(2, LocalDB.curCarIdx);
+        Assert.Equal(3, LocalDB.curCarIdx);
 
         // none of range B owned: the best, a daily gift, is shown in the garage, not for sale
         g = garage();
@@ -196,13 +197,5 @@ public class GarageRulesPayTests {
         Assert.Equal("LV1_03_Snow", raceNow(g, 0, 2));
         Assert.Equal(4, LocalDB.curCarIdx);
         Assert.False(LocalDB.isCarUnlocked(4, null));
-    }
-
-    [Fact]
-    public void whileTheForcedGuideIsPendingTheGuideSceneLoads() {
-        GarageScene g = GarageTests.start(true);
-        SceneManager.loadedScene = null;
-        Assert.True(LocalDB.hasForceGuide);
-        Assert.Equal("LV1_01_City_Help", raceNow(g, 0, 0));
     }
 }

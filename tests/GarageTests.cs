@@ -42,7 +42,7 @@ public class GarageTests {
     }
 
     static void click(GarageScene g, string line) {
-        GarageExample.callHandler(g, line.Split(' '));
+        Assert.Null(GarageExample.callHandler(g, line.Split(' ')));
         Engine.Run(1f);
     }
 
@@ -76,12 +76,13 @@ public class GarageTests {
 
     [Fact]
     public void firstStartOpensTheMainMenu() {
-        GarageScene g = start(true);
+        GarageScene g = start(true, () => PlayerPrefs.SetInt("TotalStar", 7));
         Assert.True(g.uiMainMenu.isShow);
         Assert.False(g.uiGarage.activeSelf);
         Assert.Equal("50000", g.goldNum.text);
         Assert.Equal("100", g.diamondNum.text);
         Assert.Equal("0", g.vipNum.text);
+        Assert.Equal("7", g.totalStar.text);
     }
 
     [Fact]
@@ -92,7 +93,7 @@ public class GarageTests {
             LocalDB.updateCurCarIdx(1);
         });
         Assert.Equal(1, g.curCarIdx);
-        Assert.Equal("Viper", text(g, Name));
+        Assert.Equal("Vortex", text(g, Name));
         Assert.True(g.loginRewardDlg.isShow);
         Assert.Equal("51000", g.goldNum.text);
         Assert.False(g.changeNameDlg.isShow);
@@ -112,8 +113,8 @@ public class GarageTests {
             }
         });
         Assert.False(g.loginRewardDlg.isShow);
-        Assert.True(LocalDB.isCarUnlocked(3, "Mustang GT"));
-        Assert.False(LocalDB.isCarUnlocked(2, "Stingray"));
+        Assert.True(LocalDB.isCarUnlocked(3, "Storm GT"));
+        Assert.False(LocalDB.isCarUnlocked(2, "Blade"));
     }
 
     [Fact]
@@ -122,9 +123,11 @@ public class GarageTests {
         Assert.Equal("Falcon", text(g, Name));
         Assert.True(shown(g, "Garage/OperateMenu/MenuList"));
         click(g, "OnRight");
-        Assert.Equal("Viper", text(g, Name));
+        Assert.Equal("Vortex", text(g, Name));
         Assert.Equal("[ A ]", text(g, "Garage/CarTitle/BG-CarValue/Text-Range"));
         Assert.Equal("195km/h", text(g, "Garage/CarArgument/TopSpeed/Text-Num"));
+        Assert.Equal("6s", text(g, "Garage/CarArgument/Acc/Text-Num"));
+        Assert.Equal("930.0", text(g, "Garage/CarTitle/BG-CarValue/Text-Value"));
         Assert.Equal(195f / 300f, g.uiTopSpd.transform.Find("Fill").localScale.x, 3);
         Assert.True(shown(g, "Garage/OperateMenu/CarLocked/Btn-BuyGold"));
         Assert.Equal("20000", text(g, "Garage/OperateMenu/CarLocked/Btn-BuyGold/Text"));
@@ -152,20 +155,20 @@ public class GarageTests {
         click(g, "OnRight");
         click(g, "onBuyCar");
         Assert.Equal(30000, LocalDB.gold);
-        Assert.True(LocalDB.isCarUnlocked(1, "Viper"));
+        Assert.True(LocalDB.isCarUnlocked(1, "Vortex"));
         Assert.Equal(1, LocalDB.curCarIdx);
         Assert.True(shown(g, "Garage/OperateMenu/MenuList"));
         click(g, "OnRight");
         click(g, "onBuyCar");
-        Assert.False(LocalDB.isCarUnlocked(2, "Stingray"));
+        Assert.False(LocalDB.isCarUnlocked(2, "Blade"));
         Assert.Equal(100, LocalDB.diamond);
         Assert.True(g.shopDlg.isShow);
-        Assert.Equal(ShopDlg.ShopTabState.Diamond, g.shopDlg.curTab);
+        Assert.True(shown(g, "Shop/Diamond"));
         click(g, "OnBack");
         click(g, "OnRight");
         click(g, "onBuyCar");
         Assert.True(g.loginRewardDlg.isShow);
-        Assert.False(LocalDB.isCarUnlocked(3, "Mustang GT"));
+        Assert.False(LocalDB.isCarUnlocked(3, "Storm GT"));
     }
 
     [Fact]
@@ -177,14 +180,14 @@ public class GarageTests {
         click(g, "OnRight");
         click(g, "onBuyCar");
         Assert.Equal(15000, LocalDB.gold);
-        Assert.False(LocalDB.isCarUnlocked(1, "Viper"));
+        Assert.False(LocalDB.isCarUnlocked(1, "Vortex"));
         Assert.True(g.shopDlg.isShow);
         click(g, "OnBack");
         click(g, "OnRight");
         click(g, "onBuyCar");
         Assert.Equal(0, LocalDB.diamond);
         Assert.Equal(15000, LocalDB.gold);
-        Assert.True(LocalDB.isCarUnlocked(2, "Stingray"));
+        Assert.True(LocalDB.isCarUnlocked(2, "Blade"));
         Assert.False(g.shopDlg.isShow);
     }
 
@@ -235,6 +238,7 @@ public class GarageTests {
         Assert.Equal(50000 - 15000 - 500 - 20000, LocalDB.gold);
         Assert.Equal(5, LocalDB.getCarAccLevel(0));
         Assert.Equal(5, LocalDB.getCarNosSpeedLevel(0));
+        Assert.Equal("5.25s", text(g, "Garage/CarArgument/Acc/Text-Num"));
         Assert.Equal("Max", text(g, Up + "Handle/Lab- After"));
         Assert.False(shown(g, "Garage/OperateUpgrade/Btn-FullUpgrade"));
         Assert.True(LocalDB.isCarFullLv(0));
@@ -334,7 +338,7 @@ public class GarageTests {
         Assert.True(g.uiGarage.activeSelf);
         Assert.False(g.uiMainMenu.isShow);
         Assert.False(g.uiOperateMenu.activeSelf);
-        click(g, "commonClick Later");
+        click(g, "OnBack");
         Assert.False(g.missionDlg.isShow);
         Assert.True(g.uiOperateMenu.activeSelf);
         click(g, "onDriverInfo");
@@ -345,10 +349,10 @@ public class GarageTests {
         click(g, "OnOperateUpgrade");
         msg("ShowShopDlg 1");
         Assert.True(g.shopDlg.isShow);
-        Assert.Equal(ShopDlg.ShopTabState.Vip, g.shopDlg.curTab);
+        Assert.True(shown(g, "Shop/Vip"));
         Assert.False(g.uiOperateUpgrade.activeSelf);
         click(g, "commonClick GIFTS");
-        Assert.Equal(ShopDlg.ShopTabState.Vip, g.shopDlg.curTab);
+        Assert.True(shown(g, "Shop/Vip"));
         click(g, "commonClick Btn-CDKEY");
         Assert.False(g.shopDlg.isShow);
         Assert.True(g.cdKeyDlg.isShow);
@@ -384,13 +388,14 @@ public class GarageTests {
         GarageScene g = garage(() => LocalDB.updateCarUnlocked(2, null, true));
         IvyCloudNew.Instance.extraData = eventData;
         XGlobal.instance.parseExtraData();
+        Engine.Run(5f);
         click(g, "commonClick Btn-Event");
         Assert.True(g.eventRacingDlg.isShow);
         Assert.Equal("1. Race EV1 2 laps", text(g, "EventRacing/List/Events"));
         click(g, "OnRight");
         click(g, "OnRight");
         msg("ShowEventDetailDlg");
-        Assert.Equal("Stingray [ B ]", text(g, "EventRacing/Detail/Car"));
+        Assert.Equal("Blade [ B ]", text(g, "EventRacing/Detail/Car"));
         click(g, "OnBack");
         Assert.True(shown(g, "EventRacing/List"));
         msg("ShowEventRewardDlg");
@@ -439,13 +444,21 @@ public class GarageTests {
         Assert.True(shown(g, "Shop/Vip"));
         Assert.False(shown(g, "Shop/Diamond"));
         click(g, "OnBack");
+        LocalDB.updateCarUnlocked(4, null, true);
+        click(g, "commonClick GIFTS");
+        Assert.True(shown(g, "Shop/CarGift"));
+        Assert.Equal("Owned", text(g, "Shop/CarGift/Gift1"));
+        Assert.Equal("Buy", text(g, "Shop/CarGift/Gift2"));
+        click(g, "OnBack");
         click(g, "commonClick Btn-MoneyAdd");
-        Assert.Equal(ShopDlg.ShopTabState.Diamond, g.shopDlg.curTab);
+        Assert.True(shown(g, "Shop/Diamond"));
         click(g, "OnBack");
         click(g, "commonClick BtnDailyLogin");
         Assert.True(g.loginRewardDlg.isShow);
         click(g, "OnBack");
-        Assert.Contains("OpenURL", logOf(() => click(g, "commonClick Promotion")));
+        IvyCloudNew.Instance.extraData = "{\"promotionUrl\":\"https://example.com/promo\"}";
+        XGlobal.instance.parseExtraData();
+        Assert.Contains("OpenURL https://example.com/promo", logOf(() => click(g, "commonClick Promotion")));
     }
 
     [Fact]
@@ -454,6 +467,7 @@ public class GarageTests {
             LocalDB.updateCarUnlocked(5, null, true);
             LocalDB.updateCurCarIdx(5);
         });
+        msg("ShowBuyCarTip");
         click(g, "commonClick GetNow");
         Assert.True(g.shopDlg.isShow);
         Assert.Equal(100, LocalDB.diamond);
@@ -494,16 +508,19 @@ public class GarageTests {
         Assert.Equal(Color.red, g.currentCar.bodyRenderer.material.color);
         Assert.Equal("Color 2", text(g, "ModShop/Color"));
         g.curWheelsIdx = 1;
+        RiseSdk.Instance.rewardAd = true;
         click(g, "onGetFreeWheel");
         Assert.True(LocalDB.isCarStateUnlocked(0, 1, LocalDB.UpStateCar.WHEEL));
         Assert.True(g.currentCar.transform.Find("Wheel1").gameObject.activeSelf);
         Assert.False(g.currentCar.transform.Find("Wheel0").gameObject.activeSelf);
         g.curTailsIdx = 2;
+        RiseSdk.Instance.rewardAd = true;
         click(g, "onGetFreeTail");
         Assert.Equal(2, LocalDB.getCarCurState(0, LocalDB.UpStateCar.TAIL));
         Assert.True(g.currentCar.transform.Find("Tail2").gameObject.activeSelf);
         click(g, "OnBack");
         g.curWheelsIdx = 2;
+        RiseSdk.Instance.rewardAd = true;
         click(g, "onGetFreeWheel");
         Assert.False(LocalDB.isCarStateUnlocked(0, 2, LocalDB.UpStateCar.WHEEL));
     }
@@ -512,20 +529,18 @@ public class GarageTests {
     public void theCarSaleShowsTheCarOfEachSource() {
         GarageScene g = garage();
         msg("ShowCarSaleDlg 0");
-        Assert.Equal("Stingray", text(g, "CarSale/Name"));
+        Assert.Equal("Blade", text(g, "CarSale/Name"));
         Assert.Equal("150 Diamond", text(g, "CarSale/Price"));
         Assert.Equal(2, g.curCarIdx);
         click(g, "OnBack");
         XGlobal.instance.curCfgMatch = XGameConfigs.instance.matchLevels[1].matches[2];
         msg("ShowCarSaleDlg 2");
         Assert.Equal("Thunder", text(g, "CarSale/Name"));
-        Assert.Equal(CarSaleDlg.CarSaleFrom.TestDrive, g.carSaleDlg.from);
         click(g, "OnBack");
         XGlobal.curBigLv = 2;
         click(g, "OnNext");
         click(g, "OnRaceNow");
         Assert.True(g.carSaleDlg.isShow);
-        Assert.Equal(CarSaleDlg.CarSaleFrom.SelectMatch, g.carSaleDlg.from);
         Assert.Equal("Thunder", text(g, "CarSale/Name"));
         Assert.Null(SceneManager.loadedScene);
     }

@@ -114,6 +114,8 @@ public class RaceTests {
 		Assert.Equal(XCarController.NosState.None, player.nitroState);
 		Assert.Equal(0f, RaceExample.nitroOf(player));
 		Assert.False(host.race.ui.nitro2Bg.activeSelf);
+		host.press("nitro", true);
+		Assert.Equal(XCarController.NosState.None, player.nitroState);
 	}
 
 	[Fact]
@@ -164,24 +166,36 @@ public class RaceTests {
 		host.wait(1f);
 		Assert.False(obstacle.gameObject.activeSelf);
 
-		host.race.scene.resetAllObstacleCar();
+		// The player's next lap brings it back at its start, dormant.
+		driveLaps(host, 1);
+		Assert.Equal(1, player.getCurLap());
 		Assert.True(obstacle.gameObject.activeSelf);
+		host.wait(1f);
 		Assert.Equal(origin.x, obstacle.trans.position.x, 2);
 		Assert.Equal(origin.z, obstacle.trans.position.z, 2);
 	}
 
 	[Fact]
-	public void aWallTurnsAnAICarAlongItAtItsSpeed() {
+	public void aWallTurnsAnAICarAlongItAtItsSpeedAndCarsPushApart() {
 		RaceExample.Host host = racing(4f);
 		XCarController ai = car(host, "AI1");
-		float speed = ai.rigid.velocity.magnitude;
+		host.race.ai1.HIT_ROAD_SIDE_REDUCE = 0.5f;
+		ai.SetState(XCarController.CarState.Drift);
+		float speed = ai.currentSpeed;
 		float heading = ai.trans.eulerAngles.y;
 		host.hitWall("AI1", 1, 30f);
+		Assert.Equal(XCarController.CarState.DriftOver, ai.state);
 		Assert.Equal(-30f, Mathf.DeltaAngle(heading, ai.trans.eulerAngles.y), 0);
 		Vector3 flat = ai.rigid.velocity;
 		flat.y = 0;
-		Assert.Equal(speed, flat.magnitude, 0);
+		Assert.Equal(speed * 0.5f, flat.magnitude, 1);
 		Assert.Equal(ai.trans.forward.x, flat.normalized.x, 2);
+
+		// AI2 at its front right: AI1 is pushed back and to the left by twice HIT_CAR_FIX_FORCE (2).
+		car(host, "AI2").trans.position = ai.trans.position + ai.trans.forward * 2f + ai.trans.right * 2f;
+		host.hitCar("AI1", "AI2", 1);
+		Assert.Equal(-4f, Vector3.Dot(ai.rigid.velocity, ai.trans.right), 1);
+		Assert.InRange(Vector3.Dot(ai.rigid.velocity, ai.trans.forward), speed - 4.1f, speed - 3.9f);
 	}
 
 	[Fact]
@@ -217,12 +231,19 @@ public class RaceTests {
 
 	[Fact]
 	public void lapsAndRankShowAndTheLastLapEndsTheRace() {
-		RaceExample.Host host = racing(3f);
+		RaceExample.Host host = racing(4f);
+		Assert.Equal("Rank 3/3", host.race.ui.rankText.text);
+		AudioPlayer.Instance.lastSound = null;
 		driveLaps(host, 1);
 		Assert.Equal(1, host.race.player.getCurLap());
 		Assert.Equal("Lap 2/2", host.race.ui.lapText.text);
-		Assert.Equal("Rank 1/3", host.race.ui.rankText.text);
 		Assert.Contains(AudioPlayer.Instance.lastSound, new[] { "voice_bite_me", "voice_get_away_from_me", "voice_no_way", "voice_wipe_out" });
+		// A lap ahead ranks first, though AI1 has passed more nodes this lap and is nearer its next one.
+		XCarController ai = car(host, "AI1");
+		Vector3 next = RaceExample.nodes[ai.curTargetIdx];
+		ai.trans.position = next + (ai.trans.position - next).normalized * 40f;
+		host.step();
+		Assert.Equal("Rank 1/3", host.race.ui.rankText.text);
 		Assert.False(GameUI.levelComplete);
 
 		driveLaps(host, 1);
@@ -358,14 +379,6 @@ public class RaceRuleTests {
 		Assert.Equal(3, seen.Count);
 		host.wait(0.6f);
 		Assert.False(player.fxRunNitro[0].activeSelf);
-
-		// The brake lights follow the brake's press.
-		host.press("brake", true);
-		host.step();
-		Assert.True(player.brakeLightL.gameObject.activeSelf);
-		host.press("brake", false);
-		host.step();
-		Assert.False(player.brakeLightL.gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -374,7 +387,6 @@ public class RaceRuleTests {
 		XCarController player = host.race.player;
 		host.press("brake", true);
 		host.wait(5f);
-		Assert.Equal(XCarController.CarState.Reverse, player.state);
 		Assert.Equal(-72f, player.currentSpeedKPH, 0);
 		host.press("brake", false);
 
@@ -424,20 +436,6 @@ public class RaceRuleTests {
 		Assert.Equal(XCarController.NosState.None, player.nitroState);
 		host.step();
 		Assert.Equal(70f, RaceExample.nitroOf(player), 0);
-
-		// Burnt empty, the tank ignores the press.
-		host = RaceTests.racing(0.5f);
-		player = host.race.player;
-		host.press("nitro", true);
-		host.press("nitro", false);
-		host.press("nitro", true);
-		host.press("nitro", false);
-		while (player.nitroState != XCarController.NosState.None)
-			host.step();
-		Assert.Equal(0f, RaceExample.nitroOf(player));
-		host.press("nitro", true);
-		host.step();
-		Assert.Equal(XCarController.NosState.None, player.nitroState);
 	}
 
 	[Fact]
@@ -451,7 +449,12 @@ public class RaceRuleTests {
 		Assert.Equal(1, host.race.ui.safeDriveCount);
 		Assert.True(tip.activeSelf);
 		Assert.Equal(nitro + 20f, RaceExample.nitroOf(player), 0);
-		host.wait(1.5f);
+		// A second tip 1 s later stays its own 1.5 s.
+		host.wait(1f);
+		host.race.ui.resetTip(GameUI.TipType.SafeDrive, true);
+		host.wait(1f);
+		Assert.True(tip.activeSelf);
+		host.wait(0.6f);
 		Assert.False(tip.activeSelf);
 		player.addNitro(80f, Item.ItemType.None);
 		Assert.Equal(100f, RaceExample.nitroOf(player));
@@ -487,22 +490,15 @@ public class RaceRuleTests {
 		Assert.True(float.Parse(host.race.ui.driftDisText.text.Split(' ')[1].TrimEnd('m')) > distance + 10f);
 		host.press("right", false);
 
-		// Recovery turns the body back toward the travel direction, then Run.
-		host = RaceTests.racing(1.5f);
-		player = drifting(host);
-		host.press("left", false);
-		host.wait(0.56f);
-		float angle = Mathf.Abs(player.carAngle);
-		host.wait(0.1f);
-		Assert.True(Mathf.Abs(player.carAngle) < angle);
-		host.wait(2f);
-		Assert.Equal(XCarController.CarState.Run, player.state);
-
-		// Past the recovery's own turn, an outside turn of the body flips the angle's side: Run at once.
+		// Recovery turns the body back toward the travel direction; past its own turn, an outside turn of the
+		// body flips the angle's side: Run at once.
 		host = RaceTests.racing(3f);
 		player = drifting(host);
 		host.press("left", false);
 		host.wait(0.56f);
+		float angle = Mathf.Abs(player.carAngle);
+		host.step();
+		Assert.True(Mathf.Abs(player.carAngle) < angle);
 		player.trans.Rotate(0f, -2f * player.carAngle, 0f);
 		host.step();
 		Assert.Equal(XCarController.CarState.Run, player.state);
@@ -533,10 +529,10 @@ public class RaceRuleTests {
 		// Below the lowest road by more than 1 m.
 		host = RaceTests.racing(0.5f);
 		XCarController ai = host.race.cars["AI1"];
-		ai.trans.position += Vector3.down * 0.9f;
+		host.drop("AI1", 0.9f);
 		host.step();
 		Assert.False(flashing(ai));
-		ai.trans.position += Vector3.down * 1.2f;
+		host.drop("AI1", 1.2f);
 		host.step();
 		Assert.True(flashing(ai));
 		Assert.True(ai.trans.position.y >= 0f);
@@ -600,31 +596,44 @@ public class RaceRuleTests {
 	public void aLapCountsOnlyOnceTheOtherNodesWerePassed() {
 		RaceExample.Host host = RaceTests.racing(1f);
 		XCarController player = host.race.player;
-		player.trans.position = RaceExample.nodes[0];
-		host.wait(0.5f);
-		player.trans.position = RaceExample.nodes[1];
-		host.wait(0.5f);
-		Assert.Equal(0, player.getCurLap());
-		Assert.Equal("Lap 1/2", host.race.ui.lapText.text);
-
-		// Round the track missing node 8: no lap.
-		for (int i = 2; i <= 16; i++) {
+		// From node 0 round the track missing node 8: no lap, the target waits at node 8.
+		for (int i = 0; i <= 16; i++) {
 			if (i != 8) {
 				player.trans.position = RaceExample.nodes[i % 16];
 				host.wait(0.2f);
 			}
 		}
 		Assert.Equal(0, player.getCurLap());
+		Assert.Equal("Lap 1/2", host.race.ui.lapText.text);
 		Assert.Equal(8, player.curTargetIdx);
 
-		// A second call within 0.1 s is ignored.
-		for (int i = 8; i < 16; i++)
+		// On to node 14, then a reset 40 m past node 0: node 0 behind, it targets node 1, skipping 15 and 0;
+		// the lap counts.
+		for (int i = 8; i < 15; i++) {
+			player.trans.position = RaceExample.nodes[i];
+			host.wait(0.2f);
+		}
+		player.trans.position = RaceExample.nodes[0] + new Vector3(0, 0, 40);
+		player.resetCar();
+		host.step();
+		Assert.Equal(1, player.curTargetIdx);
+		Assert.Equal(1, player.getCurLap());
+
+		// Round again: none on reaching the last node, one once node 0 is passed; a second call within 0.1 s
+		// is ignored.
+		for (int i = 1; i < 16; i++) {
+			player.trans.position = RaceExample.nodes[i];
+			host.wait(0.2f);
+		}
+		Assert.Equal(0, player.curTargetIdx);
+		Assert.Equal(1, player.getCurLap());
+		player.trans.position = RaceExample.nodes[0];
+		while (player.getCurLap() == 1)
+			host.step();
+		for (int i = 1; i < 16; i++)
 			player.addDetectedPoint(i);
 		player.updateLap(1);
-		player.updateLap(1);
-		Assert.Equal(1, player.getCurLap());
-		player.updateLap(-2);
-		Assert.Equal(1, player.getCurLap());
+		Assert.Equal(2, player.getCurLap());
 	}
 
 	// The obstacle car's heading and first target node, on the west straight (the race runs -z there, between

@@ -185,7 +185,7 @@ namespace UnityEngine {
 					found.Add(go as T);
 				}
 				foreach (Component c in go.components) {
-					if (c is T && (!(c is Behaviour) || ((Behaviour)c).enabled)) {
+					if (c is T) {
 						found.Add(c as T);
 					}
 				}
