@@ -11,8 +11,6 @@ public class AudioPlayer : MonoBehaviour {
 	public float musicVolume = 1f;
 	public float soundVolume = 1f;
 
-	[HideInInspector] public string lastSound;
-
 	AudioSource musicSource;
 	AudioSource soundSource;
 
@@ -50,7 +48,6 @@ public class AudioPlayer : MonoBehaviour {
 		if (!soundOn) {
 			return;
 		}
-		lastSound = name;
 		soundSource.PlayOneShot(Resources.Load<AudioClip>(name), soundVolume);
 		Debug.Log("sound: " + name);
 	}

@@ -144,6 +144,7 @@ public class RaceTests {
 		Assert.Equal(0f, obstacle.rigid.velocity.magnitude);
 
 		// The leader comes within 100 m: the obstacle car drives its way, against the race.
+		Debug.output = new StringWriter();
 		foreach (XCarController racer in host.race.scene.getAllRankedRacers())
 			placeAt(racer, 9);
 		host.wait(1f);
@@ -153,10 +154,8 @@ public class RaceTests {
 		XCarController player = host.race.player;
 		player.trans.position = obstacle.trans.position + new Vector3(0, 0, 20);
 		host.step();
-		Assert.Equal("Passby_car_horn", AudioPlayer.Instance.lastSound);
-		AudioPlayer.Instance.lastSound = null;
 		host.wait(0.5f);
-		Assert.Null(AudioPlayer.Instance.lastSound);
+		Assert.Equal("sound: Passby_car_horn", Debug.output.ToString().Trim());
 
 		float speed = player.rigid.velocity.magnitude;
 		host.hitCar("OBST", "YOU", 1);
@@ -233,11 +232,11 @@ public class RaceTests {
 	public void lapsAndRankShowAndTheLastLapEndsTheRace() {
 		RaceExample.Host host = racing(4f);
 		Assert.Equal("Rank 3/3", host.race.ui.rankText.text);
-		AudioPlayer.Instance.lastSound = null;
+		Debug.output = new StringWriter();
 		driveLaps(host, 1);
 		Assert.Equal(1, host.race.player.getCurLap());
 		Assert.Equal("Lap 2/2", host.race.ui.lapText.text);
-		Assert.Contains(AudioPlayer.Instance.lastSound, new[] { "voice_bite_me", "voice_get_away_from_me", "voice_no_way", "voice_wipe_out" });
+		Assert.Contains(Debug.output.ToString().Trim(), new[] { "sound: voice_bite_me", "sound: voice_get_away_from_me", "sound: voice_no_way", "sound: voice_wipe_out" });
 		// A lap ahead ranks first, though AI1 has passed more nodes this lap and is nearer its next one.
 		XCarController ai = car(host, "AI1");
 		Vector3 next = RaceExample.nodes[ai.curTargetIdx];

@@ -6,19 +6,15 @@ namespace UnityEngine {
 		public AudioClip clip;
 		public bool loop;
 		public bool playOnAwake = true;
-		public bool mute;
 		public float volume = 1f;
 		public float pitch = 1f;
 		public float minDistance = 1f;
-		public float maxDistance = 500f;
-		public float spatialBlend;
 		bool playing;
 
 		public bool isPlaying { get { return playing && isActiveAndEnabled; } }
 
 		public void Play() { playing = clip != null; }
 		public void Stop() { playing = false; }
-		public void Pause() { playing = false; }
 		public void PlayOneShot(AudioClip oneShot) { }
 		public void PlayOneShot(AudioClip oneShot, float volumeScale) { }
 	}

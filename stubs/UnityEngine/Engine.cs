@@ -23,7 +23,7 @@ namespace UnityEngine {
 			PlayerPrefs.DeleteAll();
 			pendingDestroys.Clear();
 			now = fixedNow = fixedAccumulator = 0;
-			Time.time = Time.fixedTime = Time.deltaTime = 0f;
+			Time.time = Time.deltaTime = 0f;
 			Time.frameCount = 0;
 			Time.timeScale = 1f;
 			Random.InitState(0);
@@ -54,14 +54,12 @@ namespace UnityEngine {
 		public static void Step() {
 			inFrame = true;
 			float dt = frameTime * Time.timeScale;
-			Time.unscaledDeltaTime = frameTime;
-			Time.realtimeSinceStartup += frameTime;
 			runStarts();
 			fixedAccumulator += dt;
 			while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6) {
 				fixedAccumulator -= Time.fixedDeltaTime;
 				fixedNow += Time.fixedDeltaTime;
-				Time.fixedTime = Time.time = (float)fixedNow;
+				Time.time = (float)fixedNow;
 				Time.deltaTime = Time.fixedDeltaTime;
 				foreach (MonoBehaviour b in behaviours.ToArray()) {
 					if (b.started && b.isActiveAndEnabled && !b.destroyed) {
@@ -137,10 +135,7 @@ namespace UnityEngine {
 		public static float time;
 		public static float deltaTime;
 		public static float fixedDeltaTime = 0.02f;
-		public static float fixedTime;
 		public static float timeScale = 1f;
-		public static float unscaledDeltaTime;
-		public static float realtimeSinceStartup;
 		public static int frameCount;
 	}
 }

@@ -17,8 +17,6 @@ namespace UnityEngine {
 			set { Component c = this as Component; if (c != null && c.owner != null) c.owner.name = value; else objectName = value; }
 		}
 
-		public int GetInstanceID() { return instanceId; }
-
 		public static bool operator ==(Object a, Object b) {
 			bool aNull = (object)a == null || a.destroyed;
 			bool bNull = (object)b == null || b.destroyed;
@@ -168,11 +166,6 @@ namespace UnityEngine {
 		public static void DontDestroyOnLoad(Object obj) {
 			GameObject go = obj as GameObject ?? ((Component)obj).gameObject;
 			go.transform.root.gameObject.keepOnLoad = true;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object {
-			T[] all = FindObjectsOfType<T>();
-			return all.Length > 0 ? all[0] : null;
 		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object {

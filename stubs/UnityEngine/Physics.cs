@@ -25,9 +25,7 @@ namespace UnityEngine {
 		/// <summary>Radians a second about each world axis.</summary>
 		public Vector3 angularVelocity;
 		public bool isKinematic;
-		public bool useGravity = true;
 		public float mass = 1f;
-		public float drag;
 		public Vector3 centerOfMass;
 		public RigidbodyConstraints constraints;
 
@@ -38,12 +36,7 @@ namespace UnityEngine {
 			if (isKinematic) {
 				return;
 			}
-			if (useGravity) {
-				velocity += Physics.gravity * dt;
-			}
-			if (drag > 0f) {
-				velocity *= Mathf.Clamp01(1f - drag * dt);
-			}
+			velocity += Physics.gravity * dt;
 			Vector3 move = velocity * dt;
 			if ((constraints & RigidbodyConstraints.FreezePositionX) != 0) move.x = 0f;
 			if ((constraints & RigidbodyConstraints.FreezePositionY) != 0) move.y = 0f;

@@ -55,10 +55,7 @@ namespace UnityEngine {
 		public static float GetFloat(string key, float defaultValue = 0f) { object v; return values.TryGetValue(key, out v) && v is float ? (float)v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { object v; return values.TryGetValue(key, out v) && v is string ? (string)v : defaultValue; }
 		public static void SetInt(string key, int value) { values[key] = value; }
-		public static void SetFloat(string key, float value) { values[key] = value; }
 		public static void SetString(string key, string value) { values[key] = value; }
-		public static bool HasKey(string key) { return values.ContainsKey(key); }
-		public static void DeleteKey(string key) { values.Remove(key); }
 		public static void DeleteAll() { values.Clear(); }
 		public static void Save() { }
 	}
@@ -67,14 +64,11 @@ namespace UnityEngine {
 		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Vehicle", "Flash", "Road", "RoadSide" };
 
 		public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : string.Empty; }
 	}
 
 	public static class Debug {
 		public static TextWriter output = Console.Out;
 
 		public static void Log(object message) { output.WriteLine(message); }
-		public static void LogWarning(object message) { output.WriteLine("Warning: " + message); }
-		public static void LogError(object message) { output.WriteLine("Error: " + message); }
 	}
 }

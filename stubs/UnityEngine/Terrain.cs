@@ -39,8 +39,5 @@ namespace UnityEngine {
 				}
 			}
 		}
-
-		/// <summary>The height in world units of the sample at column x, row y.</summary>
-		public float GetHeight(int x, int y) { return heights[y, x] * size.y; }
 	}
 }

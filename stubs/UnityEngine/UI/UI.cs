@@ -2,16 +2,13 @@
 namespace UnityEngine.UI {
 	public class Graphic : Behaviour {
 		public Color color = Color.white;
-		public bool raycastTarget = true;
 	}
 
 	public class Text : Graphic {
 		public string text = string.Empty;
 	}
 
-	public class Image : Graphic {
-		public float fillAmount = 1f;
-	}
+	public class Image : Graphic { }
 
 	public class RawImage : Graphic {
 		public Texture texture;
