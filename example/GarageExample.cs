@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -102,6 +101,9 @@ public static class GarageExample {
         g.vipNum = text(c, "TOP/vip/Level");
         node(c, "TOP/Btn-MoneyAdd");
         node(c, "TOP/Btn-DiamondAdd");
+        node(c, "TOP/Btn-FreeGold");
+        node(c, "TOP/Btn-DriverInfo");
+        node(c, "Btn-Back");
         node(c, "TOP/BG/BG-Bottom/BtnMission/New", false);
         foreach (string btn in new[] {"BtnShop", "BtnDailyLogin", "GIFTS", "Btn-CDKEY"}) {
             node(c, "TOP/BG/BG-Bottom/" + btn);
@@ -116,6 +118,7 @@ public static class GarageExample {
         node(menu, "MenuList/Btn-Color");
         node(menu, "MenuList/Btn-Upgrade/New");
         node(menu, "MenuList/Btn-Maintain/New");
+        node(menu, "MenuList/Btn-Next");
         text(menu, "CarLocked/Btn-BuyGold/Text");
         text(menu, "CarLocked/Btn-BuyDiamond/Text");
         node(menu, "CarLocked/Btn-DailyCar");
@@ -150,6 +153,8 @@ public static class GarageExample {
         text(g.uiCarTitle.transform, "BG-CarValue/Text-Value");
         text(g.uiCarTitle.transform, "BG-CarValue/Text-Range");
 
+        node(garage, "Btn-Left");
+        node(garage, "Btn-Right");
         g.carPagePanel = node(garage, "CarPages").transform;
         g.carPage0 = node(g.carPagePanel, "Page").transform;
         node(g.carPage0, "Check", false);
@@ -159,8 +164,11 @@ public static class GarageExample {
 
         // the other screens and the dialogs, hidden
         g.uiMainMenu = dlg<UIMainMenu>(c, "MainMenu");
+        node(g.uiMainMenu.transform, "Btn-CommingSoon");
         g.uiSelectLevel = dlg<UISelectLevel>(c, "SelectLevel");
         g.uiSelectMatch = dlg<UISelectMatch>(c, "SelectMatch");
+        node(g.uiSelectLevel.transform, "Btn-RaceNow");
+        node(g.uiSelectMatch.transform, "Btn-RaceNow");
         g.adToolPanel = node(c, "AdToolPanel", false).transform;
         node(g.adToolPanel, "Panel/ADcard").AddComponent<Animator>();
         text(g.adToolPanel, "Panel/ADcard/Front/Text").text = "Watch an ad: full nitro at the start";
@@ -183,8 +191,12 @@ public static class GarageExample {
         g.activeSaleDlg = dlg<ActiveSaleDlg>(c, "ActiveSale");
         g.carSaleDlg = dlg<CarSaleDlg>(c, "CarSale", "Name", "Price");
         g.modShopDlg = dlg<ModShopDlg>(c, "ModShop", "Color", "Wheel", "Tail");
+        foreach (string free in new[] {"Btn-FreeColor", "Btn-FreeWheel", "Btn-FreeTail"}) {
+            node(g.modShopDlg.transform, free);
+        }
         g.eventRacingDlg = dlg<EventRacingDlg>(c, "EventRacing", "List/Events", "Detail/Match", "Detail/Car");
         node(g.eventRacingDlg.transform, "Reward");
+        node(g.eventRacingDlg.transform, "Btn-EventRace");
 
         GameObject tip = node(c, "BuyCarTip", false);
         node(tip.transform, "Diamond");
@@ -215,36 +227,37 @@ public static class GarageExample {
         return t == null || b != null && !b.interactable ? null : t.gameObject;
     }
 
-    // a GarageScene handler, called as its button would: "onUpgradeCar 2", "commonClick BtnShop"; null, or why it was not called
+    // the handlers that the garage's buttons call, each with the buttons that call it
+    static readonly Dictionary<string, string> handlerButtons = new Dictionary<string, string> {
+        {"OnOperateColor", "Btn-Color"}, {"OnOperateUpgrade", "Btn-Upgrade"}, {"OnOperateMaintain", "Btn-Maintain"},
+        {"OnLeft", "Btn-Left"}, {"OnRight", "Btn-Right"}, {"OnBack", "Btn-Back"}, {"OnNext", "Btn-Next"},
+        {"OnRaceNow", "Btn-RaceNow"}, {"startEventRacing", "Btn-EventRace"}, {"onDriverInfo", "Btn-DriverInfo"},
+        {"onBuyCar", "Btn-BuyGold|Btn-BuyDiamond|Btn-DailyCar"}, {"onUpgradeCar 0", "Btn-TopSpeed"}, {"onUpgradeCar 1", "Btn-Acc"},
+        {"onUpgradeCar 2", "Btn-NosSpeed"}, {"onUpgradeCar 3", "Btn-Handle"}, {"onUpgradeFull", "Btn-FullUpgrade"},
+        {"onCommingSoon", "Btn-CommingSoon"}, {"onFreeGold", "Btn-FreeGold"}, {"onGetFreeColor", "Btn-FreeColor"},
+        {"onGetFreeWheel", "Btn-FreeWheel"}, {"onGetFreeTail", "Btn-FreeTail"}
+    };
+
+    // a GarageScene handler, called as its button would, while that button is on the screen:
+    // "onUpgradeCar 2", "commonClick BtnShop"; null, or why it was not called
     public static string callHandler(GarageScene g, string[] words) {
-        MethodInfo m = typeof(GarageScene).GetMethod(words[0]);
-        if (m == null || m.Name == "handleMsg") {
-            return words[0] + " is not a button handler";
+        string line = string.Join(" ", words), buttons;
+        if (words[0] == "commonClick" && words.Length == 2) {
+            buttons = words[1];
+        } else if (!handlerButtons.TryGetValue(line, out buttons)) {
+            return line + " is not a button handler";
         }
-        ParameterInfo[] ps = m.GetParameters();
-        object[] args = new object[ps.Length];
-        for (int i = 0; i < ps.Length; i++) {
-            Type t = ps[i].ParameterType;
-            string w = i + 1 < words.Length ? words[i + 1] : null;
-            if (w == null) {
-                args[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : null;
-            } else if (t == typeof(GameObject)) {
-                args[i] = findButton(g, w);
-                if (args[i] == null) {
-                    return "no button " + w + " on the screen";
-                }
-            } else if (t.IsEnum) {
-                args[i] = Enum.Parse(t, w);
-            } else {
-                args[i] = Convert.ChangeType(w, t);
-            }
+        GameObject btn = buttons.Split('|').Select(b => findButton(g, b)).FirstOrDefault(b => b != null);
+        if (btn == null) {
+            return "no button " + buttons + " on the screen";
         }
-        m.Invoke(g, args);
+        object arg = words[0] == "commonClick" ? btn : words.Length > 1 ? (object)int.Parse(words[1]) : null;
+        typeof(GarageScene).GetMethod(words[0]).Invoke(g, arg == null ? null : new[] {arg});
         return null;
     }
 
     // "level BIG SUB": the match the player picks on the select screens; null, or why not
-    static string pickMatch(GarageScene g, string[] words) {
+    public static string pickMatch(GarageScene g, string[] words) {
         int big, sub;
         XGameConfigs.MatchLevel[] levels = XGameConfigs.instance.matchLevels;
         if (!g.uiSelectLevel.isShow && !g.uiSelectMatch.isShow) {
@@ -254,8 +267,8 @@ public static class GarageExample {
             || big < 0 || big >= levels.Length || sub < 0 || sub >= levels[big].matches.Length) {
             return "no such match";
         }
-        XGlobal.curBigLv = big;
-        XGlobal.curSubLv = sub;
+        g.uiSelectLevel.onSelectLevel(big);
+        g.uiSelectMatch.onSelectMatch(sub);
         return null;
     }
 
@@ -353,6 +366,8 @@ public static class GarageExample {
             if (words[0] == "restart") {
                 Engine.ClearScene();
                 g = build();
+            } else if (!g.gameObject.activeInHierarchy) {
+                output.WriteLine("refused: the garage's scene is gone");
             } else if (words[0] == "msg") {
                 string refused = refusedMsg(words);
                 if (refused != null) {

@@ -68,7 +68,7 @@ public class XGameConfigs : MonoBehaviour {
         newCar("Blade", CarRange.B, PriceType.Diamond, 150, PriceType.Diamond, 120, PriceType.Gold, 215f, 5.5f, 255f, 6f),
         newCar("Storm GT", CarRange.B, PriceType.DailyGift, 0, PriceType.Diamond, 150, PriceType.Gold, 225f, 5f, 265f, 6.5f),
         newCar("Phantom", CarRange.C, PriceType.Money, 0, PriceType.Diamond, 250, PriceType.Diamond, 245f, 4.5f, 290f, 7f),
-        newCar("Thunder", CarRange.C, PriceType.Diamond, 500, PriceType.Diamond, 300, PriceType.Diamond, 255f, 4f, 300f, 7.5f),
+        newCar("Thunder", CarRange.C, PriceType.Diamond, 100, PriceType.Diamond, 300, PriceType.Diamond, 255f, 4f, 300f, 7.5f),
     };
 
     public MatchLevel[] matchLevels = {

@@ -86,6 +86,18 @@ public class GarageTests {
     }
 
     [Fact]
+    public void theExampleTakesOnlyTheButtonsOnTheScreenWhileTheGarageIsLoaded() {
+        var output = new StringWriter();
+        GarageExample.run(new StringReader("OnRight\nSendMessage paySuccess\nstartRacing\nonUpgradeCar top\nmsg ShowGuideScene\nOnBack\nmsg ShowGarage\n"), output);
+        string log = output.ToString();
+        Assert.Equal(6, log.Split("refused: ").Length - 1);
+        Assert.Contains("refused: no button Btn-Right on the screen", log);
+        Assert.Contains("refused: the garage's scene is gone", log);
+        Assert.DoesNotContain("Pay Success", log);
+        Assert.Contains("scene loaded: LV1_01_City_Help", log);
+    }
+
+    [Fact]
     public void laterStartOpensTheCurrentCarThenTheLoginRewardThenTheNameDialog() {
         GarageScene g = start(false, () => {
             LocalDB.updateForceGuide(false);
@@ -365,12 +377,13 @@ public class GarageTests {
     }
 
     [Fact]
-    public void raceNowLoadsTheMatchSceneOrTheGuide() {
+    public void raceNowLoadsThePickedMatchSceneOrTheGuide() {
         GarageScene g = garage();
         click(g, "OnNext");
+        Assert.Null(GarageExample.pickMatch(g, "level 0 1".Split(' ')));
         click(g, "OnRaceNow");
-        Assert.Equal("LV1_01_City", SceneManager.loadedScene);
-        Assert.Same(XGameConfigs.instance.matchLevels[0].matches[0], XGlobal.instance.curCfgMatch);
+        Assert.Equal("LV1_02_Desert", SceneManager.loadedScene);
+        Assert.Same(XGameConfigs.instance.matchLevels[0].matches[1], XGlobal.instance.curCfgMatch);
         Assert.False(g.gameObject.activeSelf);
         Assert.True(g.uiLoadingCanvas.activeSelf);
 
@@ -464,8 +477,8 @@ public class GarageTests {
     [Fact]
     public void getNowThatFailsOpensTheShopThenTheBuyTip() {
         GarageScene g = garage(() => {
-            LocalDB.updateCarUnlocked(5, null, true);
-            LocalDB.updateCurCarIdx(5);
+            LocalDB.updateCarUnlocked(2, null, true);
+            LocalDB.updateCurCarIdx(2);
         });
         msg("ShowBuyCarTip");
         click(g, "commonClick GetNow");
@@ -473,7 +486,7 @@ public class GarageTests {
         Assert.Equal(100, LocalDB.diamond);
         click(g, "OnBack");
         Assert.True(shown(g, "BuyCarTip"));
-        Assert.Equal("400", text(g, "BuyCarTip/Price"));
+        Assert.Equal("120", text(g, "BuyCarTip/Price"));
         Assert.True(shown(g, "BuyCarTip/Diamond"));
         click(g, "commonClick Later");
         Assert.False(shown(g, "BuyCarTip"));
@@ -519,10 +532,7 @@ public class GarageTests {
         Assert.Equal(2, LocalDB.getCarCurState(0, LocalDB.UpStateCar.TAIL));
         Assert.True(g.currentCar.transform.Find("Tail2").gameObject.activeSelf);
         click(g, "OnBack");
-        g.curWheelsIdx = 2;
-        RiseSdk.Instance.rewardAd = true;
-        click(g, "onGetFreeWheel");
-        Assert.False(LocalDB.isCarStateUnlocked(0, 2, LocalDB.UpStateCar.WHEEL));
+        Assert.Equal("no button Btn-FreeWheel on the screen", GarageExample.callHandler(g, new[] {"onGetFreeWheel"}));
     }
 
     [Fact]
@@ -537,8 +547,9 @@ public class GarageTests {
         msg("ShowCarSaleDlg 2");
         Assert.Equal("Thunder", text(g, "CarSale/Name"));
         click(g, "OnBack");
-        XGlobal.curBigLv = 2;
+        click(g, "OnRight");
         click(g, "OnNext");
+        Assert.Null(GarageExample.pickMatch(g, "level 2 0".Split(' ')));
         click(g, "OnRaceNow");
         Assert.True(g.carSaleDlg.isShow);
         Assert.Equal("Thunder", text(g, "CarSale/Name"));
