@@ -173,6 +173,7 @@ public static class GarageExample {
         node(g.adToolPanel, "Panel/ADcard").AddComponent<Animator>();
         text(g.adToolPanel, "Panel/ADcard/Front/Text").text = "Watch an ad: full nitro at the start";
         text(g.adToolPanel, "Panel/Guide /Text").text = "Tap the card";
+        node(g.adToolPanel, "Panel/Btn-RaceNow");
         g.driverInfo = dlg<DriverInfo>(c, "DriverInfo");
         g.maintainTimerDlg = dlg<MaintainTimerDlg>(c, "MaintainTimer");
         g.missionDlg = dlg<MissionDlg>(c, "Mission");
@@ -180,8 +181,12 @@ public static class GarageExample {
         node(g.missionDlg.transform, "New", false);
         g.shopDlg = dlg<ShopDlg>(c, "Shop", "Vip/Level", "CarGift/Gift1", "CarGift/Gift2", "CarGift/Gift3", "CarGift/Gift4");
         node(g.shopDlg.transform, "Diamond");
+        foreach (int id in new[] {1, 2, 3, 4, 5, 6, 77, 88, 7, 8, 9, 10}) {
+            node(g.shopDlg.transform, (id > 10 ? "Vip" : id > 6 ? "CarGift" : "Diamond") + "/Btn-Buy" + id);
+        }
         g.loginRewardDlg = dlg<LoginRewardDlg>(c, "LoginReward", "Day", "Reward");
         g.freeCoinDlg = dlg<FreeCoinDlg>(c, "FreeCoin");
+        node(g.freeCoinDlg.transform, "Btn-GetFreeMoney");
         g.setting = dlg<SettingDlg>(c, "Setting");
         g.rankDlg = dlg<RankDlg>(c, "Rank", "List");
         g.changeNameDlg = dlg<ChangeNameDlg>(c, "ChangeName");
@@ -190,6 +195,8 @@ public static class GarageExample {
         g.cdKeyDlg = dlg<CDKeyDlg>(c, "CDKey");
         g.activeSaleDlg = dlg<ActiveSaleDlg>(c, "ActiveSale");
         g.carSaleDlg = dlg<CarSaleDlg>(c, "CarSale", "Name", "Price");
+        node(g.carSaleDlg.transform, "Btn-Buy");
+        node(g.carSaleDlg.transform, "Btn-FreeTrial");
         g.modShopDlg = dlg<ModShopDlg>(c, "ModShop", "Color", "Wheel", "Tail");
         foreach (string free in new[] {"Btn-FreeColor", "Btn-FreeWheel", "Btn-FreeTail"}) {
             node(g.modShopDlg.transform, free);
@@ -232,18 +239,22 @@ public static class GarageExample {
         {"OnOperateColor", "Btn-Color"}, {"OnOperateUpgrade", "Btn-Upgrade"}, {"OnOperateMaintain", "Btn-Maintain"},
         {"OnLeft", "Btn-Left"}, {"OnRight", "Btn-Right"}, {"OnBack", "Btn-Back"}, {"OnNext", "Btn-Next"},
         {"OnRaceNow", "Btn-RaceNow"}, {"startEventRacing", "Btn-EventRace"}, {"onDriverInfo", "Btn-DriverInfo"},
-        {"onBuyCar", "Btn-BuyGold|Btn-BuyDiamond|Btn-DailyCar"}, {"onUpgradeCar 0", "Btn-TopSpeed"}, {"onUpgradeCar 1", "Btn-Acc"},
-        {"onUpgradeCar 2", "Btn-NosSpeed"}, {"onUpgradeCar 3", "Btn-Handle"}, {"onUpgradeFull", "Btn-FullUpgrade"},
+        {"onBuyCar", "Btn-BuyGold|Btn-BuyDiamond|Btn-DailyCar|Btn-Buy"}, {"onUpgradeCar 0", "Btn-TopSpeed"},
+        {"onUpgradeCar 1", "Btn-Acc"}, {"onUpgradeCar 2", "Btn-NosSpeed"}, {"onUpgradeCar 3", "Btn-Handle"}, {"onUpgradeFull", "Btn-FullUpgrade"},
         {"onCommingSoon", "Btn-CommingSoon"}, {"onFreeGold", "Btn-FreeGold"}, {"onGetFreeColor", "Btn-FreeColor"},
-        {"onGetFreeWheel", "Btn-FreeWheel"}, {"onGetFreeTail", "Btn-FreeTail"}
+        {"onGetFreeWheel", "Btn-FreeWheel"}, {"onGetFreeTail", "Btn-FreeTail"}, {"onGetFreeMoney", "Btn-GetFreeMoney"},
+        {"onGetFreeTrialCar", "Btn-FreeTrial"}
     };
 
-    // a GarageScene handler, called as its button would, while that button is on the screen:
-    // "onUpgradeCar 2", "commonClick BtnShop"; null, or why it was not called
+    // a handler of the garage or of the dialog holding the button, called as its button would, while that button is on
+    // the screen: "onUpgradeCar 2", "commonClick BtnShop", "buy 4" (the shop's button of billing id 4); null, or why not
     public static string callHandler(GarageScene g, string[] words) {
         string line = string.Join(" ", words), buttons;
         if (words[0] == "commonClick" && words.Length == 2) {
             buttons = words[1];
+        } else if (words[0] == "buy" && words.Length == 2) {
+            buttons = "Btn-Buy" + words[1];
+            words = new[] {"onBuy", words[1]};
         } else if (!handlerButtons.TryGetValue(line, out buttons)) {
             return line + " is not a button handler";
         }
@@ -252,7 +263,15 @@ public static class GarageExample {
             return "no button " + buttons + " on the screen";
         }
         object arg = words[0] == "commonClick" ? btn : words.Length > 1 ? (object)int.Parse(words[1]) : null;
-        typeof(GarageScene).GetMethod(words[0]).Invoke(g, arg == null ? null : new[] {arg});
+        Component target = g;
+        for (Transform t = btn.transform; t != g.transform; t = t.parent) {
+            BaseDlg holder = t.GetComponent<BaseDlg>();
+            if (holder != null && holder.GetType().GetMethod(words[0]) != null) {
+                target = holder;
+                break;
+            }
+        }
+        target.GetType().GetMethod(words[0]).Invoke(target, arg == null ? null : new[] {arg});
         return null;
     }
 
@@ -272,13 +291,26 @@ public static class GarageExample {
         return null;
     }
 
+    // "event N": item N of the event list, while the list is shown; null, or why not
+    public static string pickEvent(GarageScene g, string[] words) {
+        int n;
+        if (!g.eventRacingDlg.transform.Find("List").gameObject.activeInHierarchy) {
+            return "the event list is not shown";
+        }
+        if (words.Length != 2 || !int.TryParse(words[1], out n) || n < 1 || n > XGlobal.eventsMatchList.Count) {
+            return "no such event on the list";
+        }
+        g.eventRacingDlg.onSelectEvent(n - 1);
+        return null;
+    }
+
     // a message type by its plain name, not a number or a list; payments and ad rewards come only from their services
     static string refusedMsg(string[] words) {
         if (words.Length < 2 || !Enum.IsDefined(typeof(MsgFacade.MsgType), words[1])) {
             return "no message type " + (words.Length < 2 ? string.Empty : words[1]);
         }
         string name = ((MsgFacade.MsgType)Enum.Parse(typeof(MsgFacade.MsgType), words[1])).ToString();
-        if (name == "PaySuccess" || name.StartsWith("GetFree") && name.EndsWith("Success")) {
+        if (name.StartsWith("Pay") || name.StartsWith("GetFree") && name.EndsWith("Success")) {
             return name + " comes only from the billing or ad service";
         }
         return null;
@@ -308,7 +340,8 @@ public static class GarageExample {
     // the active panels and dialogs, each active Text with its text, the stat bars and the car on the stand
     public static void printScreen(GarageScene g, TextWriter output) {
         if (SceneManager.loadedScene != null) {
-            output.WriteLine("scene loaded: " + SceneManager.loadedScene);
+            output.WriteLine("scene loaded: " + SceneManager.loadedScene + ", car " + XGameConfigs.instance.cars[LocalDB.curCarIdx].name
+                + ", full nitro start: " + (XGlobal.fullNitroStart ? "yes" : "no"));
             SceneManager.loadedScene = null;
         }
         if (!g.gameObject.activeInHierarchy) {
@@ -376,7 +409,8 @@ public static class GarageExample {
                     sendMsg(words);
                 }
             } else {
-                string refused = words[0] == "level" ? pickMatch(g, words) : callHandler(g, words);
+                string refused = words[0] == "level" ? pickMatch(g, words)
+                    : words[0] == "event" ? pickEvent(g, words) : callHandler(g, words);
                 if (refused != null) {
                     output.WriteLine("refused: " + refused);
                 }

@@ -13,6 +13,12 @@ public class EventRacingDlg : BaseDlg {
         setText("Detail/Match", eventIdx < XGlobal.eventsMatchList.Count ? matchInfo(XGlobal.eventsMatchList[eventIdx]) : string.Empty);
     }
 
+    // an item of the list: that event's detail
+    public void onSelectEvent(int eventIdx) {
+        XGlobal.curEventIdx = eventIdx;
+        MsgFacade.sendMsg(MsgFacade.MsgType.ShowEventDetailDlg);
+    }
+
     public void showEventReward() {
         showPage("Reward");
     }

@@ -15,6 +15,14 @@ public class ShopDlg : BaseDlg {
         }
     }
 
+    // a buy button: asks the billing service to pay its billing id; the answer goes to the garage as a message
+    public void onBuy(int billingId) {
+        XGlobal.beforeBillingDiamond = LocalDB.diamond;
+        RiseSdk.Instance.Pay(billingId, paid => {
+            MsgFacade.sendMsg(paid ? MsgFacade.MsgType.PaySuccess : MsgFacade.MsgType.PayFailed, billingId);
+        });
+    }
+
     public void buyVipSuccess() {
         setText("Vip/Level", "VIP " + (LocalDB.vipLv + 1));
     }

@@ -166,8 +166,16 @@ public class XGlobal : MonoBehaviour {
     static void showRewardAd(string tag, int carIdx, int itemIdx, MsgFacade.MsgType successMsg) {
         curFreeColorCarIdx = carIdx;
         curFreeColorIdx = itemIdx;
+        showRewardAd(tag, successMsg, null);
+    }
+
+    // a rewarded ad: only its reward runs onReward, then sends successMsg
+    public static void showRewardAd(string tag, MsgFacade.MsgType successMsg, System.Action onReward) {
         RiseSdk.Instance.ShowRewardAd(tag, rewarded => {
             if (rewarded) {
+                if (onReward != null) {
+                    onReward();
+                }
                 MsgFacade.sendMsg(successMsg);
             }
         });

@@ -1,4 +1,4 @@
-// Stands in for the IvyCloudNew game server: this machine's time, sign-in that succeeds, an empty leaderboard, no extra data.
+// Stands in for the IvyCloudNew game server: this machine's time, sign-in that succeeds, an empty leaderboard, the extra data of the file that IVYCLOUD_EXTRA_DATA names, else none.
 using System;
 using UnityEngine;
 
@@ -6,9 +6,14 @@ public class IvyCloudNew {
     static IvyCloudNew instance;
     public static IvyCloudNew Instance { get { return instance ?? (instance = new IvyCloudNew()); } }
 
-    // the server's extra data (events, notice, promotion) as JSON; none here, a test may set it
-    public string extraData;
+    // the server's extra data (events, notice, promotion) as JSON, from the file that the setting names; a test may set it
+    public string extraData = readSetting();
     public bool signedIn;
+
+    static string readSetting() {
+        string file = Environment.GetEnvironmentVariable("IVYCLOUD_EXTRA_DATA");
+        return string.IsNullOrEmpty(file) ? null : System.IO.File.ReadAllText(file);
+    }
 
     public void RequestServerSecTime(Action<string> callback) {
         callback(DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString());

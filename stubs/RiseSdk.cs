@@ -1,4 +1,4 @@
-// Stands in for the RiseSdk service (ads, analytics, billing): logs each call; a rewarded ad answers "not rewarded".
+// Stands in for the RiseSdk service (ads, analytics, billing): logs each call; a rewarded ad answers "not rewarded", a payment "not paid".
 using System;
 using UnityEngine;
 
@@ -8,6 +8,8 @@ public class RiseSdk {
 
     // only a test sets this, to have the next rewarded ad reward
     public bool rewardAd;
+    // only a test sets this, to have the next payment pay
+    public bool payNext;
 
     void log(string call) {
         Debug.Log("RiseSdk." + call);
@@ -28,5 +30,12 @@ public class RiseSdk {
         rewardAd = false;
         log("ShowRewardAd(" + tag + ") -> " + (rewarded ? "rewarded" : "not rewarded"));
         onResult(rewarded);
+    }
+
+    public void Pay(int billingId, Action<bool> onResult) {
+        bool paid = payNext;
+        payNext = false;
+        log("Pay(" + billingId + ") -> " + (paid ? "paid" : "not paid"));
+        onResult(paid);
     }
 }

@@ -11,8 +11,11 @@ public class GarageRulesPayTests {
         return g;
     }
 
-    static void pay(int billingId) {
-        MsgFacade.sendMsg(MsgFacade.MsgType.PaySuccess, billingId);
+    // the shop's buy button of that billing id, on its tab; the billing service pays
+    static void pay(GarageScene g, int billingId) {
+        MsgFacade.sendMsg(MsgFacade.MsgType.ShowShopDlg, billingId > 10 ? 1 : billingId > 6 ? 2 : 0);
+        RiseSdk.Instance.payNext = true;
+        Assert.Null(GarageExample.callHandler(g, new[] {"buy", billingId.ToString()}));
         Engine.Run(0.5f);
     }
 
@@ -26,7 +29,7 @@ public class GarageRulesPayTests {
     public void eachDiamondPackGivesItsDiamondsAndRemovesAds(int billingId, int diamonds) {
         GarageScene g = garage();
         int before = LocalDB.diamond;
-        pay(billingId);
+        pay(g, billingId);
         Assert.Equal(before + diamonds, LocalDB.diamond);
         Assert.Equal(LocalDB.diamond.ToString(), g.diamondNum.text);
         Assert.True(LocalDB.hasFreeAd);
@@ -36,15 +39,15 @@ public class GarageRulesPayTests {
     public void vipPaymentsRaiseTheLevelWithItsDiamondsUpToTheLast() {
         GarageScene g = garage();
         int before = LocalDB.diamond;
-        pay(77);
+        pay(g, 77);
         Assert.Equal(0, LocalDB.vipLv);
         Assert.Equal(before + 50, LocalDB.diamond);
-        pay(88);
+        pay(g, 88);
         Assert.Equal(1, LocalDB.vipLv);
         Assert.Equal(before + 50 + 150, LocalDB.diamond);
         Assert.Equal("2", g.vipNum.text);
         for (int i = 0; i < 4; i++) {
-            pay(77);
+            pay(g, 77);
         }
         Assert.Equal(XGlobal.instance.vipSet.Length - 1, LocalDB.vipLv);
     }
@@ -58,7 +61,7 @@ public class GarageRulesPayTests {
         GarageScene g = garage();
         string[] names = billingId == 7 ? new[] {XGlobal.XReadOnly.CarGift1Name} : billingId == 8 ? XGlobal.XReadOnly.CarGift2Name
             : billingId == 9 ? XGlobal.XReadOnly.CarGift3Name : XGlobal.XReadOnly.CarGift4Name;
-        pay(billingId);
+        pay(g, billingId);
         foreach (string name in names) {
             Assert.True(LocalDB.isCarUnlocked(XGlobal.instance.getCarIdxByName(name), null), name);
         }
@@ -69,18 +72,22 @@ public class GarageRulesPayTests {
     }
 
     [Fact]
-    public void aFailedPaymentGivesNothingAndSaysSo() {
-        garage();
+    public void theShopsBuyButtonGivesOnlyWhatTheBillingServicePays() {
+        GarageScene g = garage();
         var log = new StringWriter();
         TextWriter console = Debug.output;
         Debug.output = log;
         try {
             int before = LocalDB.diamond;
-            MsgFacade.sendMsg(MsgFacade.MsgType.PayFailed, 4);
-            Engine.Run(0.5f);
+            GarageTests.click(g, "commonClick BtnShop");
+            GarageTests.click(g, "buy 4");
             Assert.Equal(before, LocalDB.diamond);
             Assert.False(LocalDB.hasFreeAd);
-            Assert.Contains("Toast(Pay Failed)", log.ToString());
+            Assert.Contains("TrackEvent(FailedBilling, BillingId, 4, 0)", log.ToString());
+            Assert.DoesNotContain("Abnormal", log.ToString());
+            pay(g, 4);
+            Assert.Equal(before + 300, LocalDB.diamond);
+            Assert.Contains("UM_bonus(Gold, 150000, 1, 1)", log.ToString());
         } finally {
             Debug.output = console;
         }
@@ -186,9 +193,15 @@ public class GarageRulesPayTests {
 
     [Fact]
     public void aFreeTrialCarOrATestDriveRacesWithoutOwningTheCar() {
+        // level 3's race needs range C: the Thunder (5) on sale, lent for an ad
         GarageScene g = garage();
-        XGlobal.curFreeTrialCarIdx = 5;
-        Assert.Equal("LV3_01_Night", raceNow(g, 2, 0));
+        Assert.Null(raceNow(g, 2, 0));
+        GarageTests.click(g, "onGetFreeTrialCar");
+        Assert.Null(SceneManager.loadedScene);
+        Assert.Equal(-1, XGlobal.curFreeTrialCarIdx);
+        RiseSdk.Instance.rewardAd = true;
+        GarageTests.click(g, "onGetFreeTrialCar");
+        Assert.Equal("LV3_01_Night", SceneManager.loadedScene);
         Assert.Equal(5, LocalDB.curCarIdx);
         Assert.Equal(-1, XGlobal.curFreeTrialCarIdx);
 

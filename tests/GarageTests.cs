@@ -41,7 +41,7 @@ public class GarageTests {
         });
     }
 
-    static void click(GarageScene g, string line) {
+    internal static void click(GarageScene g, string line) {
         Assert.Null(GarageExample.callHandler(g, line.Split(' ')));
         Engine.Run(1f);
     }
@@ -394,20 +394,26 @@ public class GarageTests {
         Assert.Equal("LV1_01_City_Help", SceneManager.loadedScene);
     }
 
-    const string eventData = "{\"events\":[{\"type\":0,\"lap\":2,\"scene\":\"EV1\",\"needCarRange\":2,\"newRankTag\":\"ev1\"}]}";
+    const string eventData = "{\"events\":[{\"type\":0,\"lap\":2,\"scene\":\"EV1\",\"needCarRange\":1,\"newRankTag\":\"ev1\"},"
+        + "{\"type\":1,\"lap\":3,\"scene\":\"EV2\",\"needCarRange\":2,\"newRankTag\":\"ev2\"}],\"notice\":\"Events are open\"}";
 
     [Fact]
-    public void anEventRaceUsesTheEventsMatchAndTheChosenCar() {
-        GarageScene g = garage(() => LocalDB.updateCarUnlocked(2, null, true));
-        IvyCloudNew.Instance.extraData = eventData;
-        XGlobal.instance.parseExtraData();
+    public void anEventRaceUsesTheEventPickedFromTheListAndTheChosenCar() {
+        GarageScene g = garage(() => {
+            LocalDB.updateCarUnlocked(2, null, true);
+            IvyCloudNew.Instance.extraData = eventData;
+        });
         Engine.Run(5f);
+        click(g, "OnNext");
+        click(g, "OnBack");
+        Assert.Equal("Events are open", text(g, "Notice/Content"));
         click(g, "commonClick Btn-Event");
-        Assert.True(g.eventRacingDlg.isShow);
-        Assert.Equal("1. Race EV1 2 laps", text(g, "EventRacing/List/Events"));
+        Assert.Equal("1. Race EV1 2 laps\n2. Elimination EV2 3 laps", text(g, "EventRacing/List/Events"));
         click(g, "OnRight");
         click(g, "OnRight");
-        msg("ShowEventDetailDlg");
+        Assert.Null(GarageExample.pickEvent(g, "event 2".Split(' ')));
+        Engine.Run(1f);
+        Assert.Equal("Elimination EV2 3 laps", text(g, "EventRacing/Detail/Match"));
         Assert.Equal("Blade [ B ]", text(g, "EventRacing/Detail/Car"));
         click(g, "OnBack");
         Assert.True(shown(g, "EventRacing/List"));
@@ -415,8 +421,8 @@ public class GarageTests {
         click(g, "OnBack");
         Assert.True(shown(g, "EventRacing/Reward"));
         click(g, "startEventRacing");
-        Assert.Equal("EV1", SceneManager.loadedScene);
-        Assert.Equal("EV1", XGlobal.instance.curCfgMatch.scene);
+        Assert.Equal("EV2", SceneManager.loadedScene);
+        Assert.Equal("EV2", XGlobal.instance.curCfgMatch.scene);
         Assert.Equal(2, LocalDB.curCarIdx);
     }
 
@@ -506,6 +512,11 @@ public class GarageTests {
         Assert.True(XGlobal.fullNitroStart);
         click(g, "OnBack");
         Assert.False(XGlobal.fullNitroStart);
+        msg("ShowAdToolPanel");
+        click(g, "commonClick ADcard");
+        click(g, "OnRaceNow");
+        Assert.Equal("LV1_01_City", SceneManager.loadedScene);
+        Assert.True(XGlobal.fullNitroStart);
     }
 
     [Fact]
@@ -542,6 +553,8 @@ public class GarageTests {
         Assert.Equal("Blade", text(g, "CarSale/Name"));
         Assert.Equal("150 Diamond", text(g, "CarSale/Price"));
         Assert.Equal(2, g.curCarIdx);
+        click(g, "onBuyCar");
+        Assert.True(g.shopDlg.isShow);
         click(g, "OnBack");
         XGlobal.instance.curCfgMatch = XGameConfigs.instance.matchLevels[1].matches[2];
         msg("ShowCarSaleDlg 2");
@@ -554,6 +567,9 @@ public class GarageTests {
         Assert.True(g.carSaleDlg.isShow);
         Assert.Equal("Thunder", text(g, "CarSale/Name"));
         Assert.Null(SceneManager.loadedScene);
+        click(g, "onBuyCar");
+        Assert.True(LocalDB.isCarUnlocked(5, null));
+        Assert.Equal(0, LocalDB.diamond);
     }
 
     [Fact]
@@ -584,7 +600,11 @@ public class GarageTests {
         Assert.True(LocalDB.eventSyncSuccess);
         Assert.True(g.eventBtn.interactable);
         Assert.False(shown(g, "Garage/Btn-Event/Network"));
-        msg("GetFreeMoneySuccess");
+        click(g, "onFreeGold");
+        click(g, "onGetFreeMoney");
+        Assert.Equal(50500, LocalDB.gold);
+        RiseSdk.Instance.rewardAd = true;
+        click(g, "onGetFreeMoney");
         Assert.Equal(51000, LocalDB.gold);
         msg("ShowGuideScene");
         Assert.Equal("LV1_01_City_Help", SceneManager.loadedScene);

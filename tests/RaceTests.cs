@@ -9,6 +9,7 @@ public class RaceTests {
 	internal static RaceExample.Host start(bool antiClockwise = false) {
 		Engine.Reset();
 		Debug.output = TextWriter.Null;
+		XGlobal.fullNitroStart = false;
 		return new RaceExample.Host(RaceExample.build(antiClockwise), TextWriter.Null);
 	}
 
