@@ -15,8 +15,7 @@ public class GarageRulesPayTests {
     static void pay(GarageScene g, int billingId) {
         MsgFacade.sendMsg(MsgFacade.MsgType.ShowShopDlg, billingId > 10 ? 1 : billingId > 6 ? 2 : 0);
         RiseSdk.Instance.payNext = true;
-        Assert.Null(GarageExample.callHandler(g, new[] {"buy", billingId.ToString()}));
-        Engine.Run(0.5f);
+        GarageTests.click(g, "buy " + billingId);
     }
 
     [Theory]
