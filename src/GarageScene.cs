@@ -495,9 +495,9 @@ public class GarageScene : MonoBehaviour, MsgMediator {
                 priceNum = Mathf.RoundToInt(price.nosSpeed * (1f + vipOff));
                 buySuccess = () => {
 				        if(price.priceType == XGameConfigs.PriceType.Diamond) {
-                            RiseSdk.Instance.UM_buy("Upgrade_Acc", 1, priceNum * 500);
+                            RiseSdk.Instance.UM_buy("Upgrade_NosSpd", 1, priceNum * 500);
                         } else if (price.priceType == XGameConfigs.PriceType.Gold) {
-                            RiseSdk.Instance.UM_buy("Upgrade_Acc", 1, priceNum);
+                            RiseSdk.Instance.UM_buy("Upgrade_NosSpd", 1, priceNum);
                         }
 				        showCarEffect();
                         LocalDB.updateCarNosSpeedLevel(curCarIdx, curLevel + 1);
@@ -1096,7 +1096,7 @@ public class GarageScene : MonoBehaviour, MsgMediator {
                 }
 
                 IvyCloudNew.Instance.RequestLeaderBoardsData(match.newRankTag, 0, 99, (dataStr) => {
-                    if(null == gameObject || null == this) {
+                    if(null == this || null == gameObject) {
                         return;
                     }
 
@@ -1113,7 +1113,7 @@ public class GarageScene : MonoBehaviour, MsgMediator {
                 }, string.Empty, string.Empty, string.Empty);
 
                 StartCoroutine(DelayInvoke.start(() => {
-                    if (null == gameObject || null == this) {
+                    if (null == this || null == gameObject) {
                         return;
                     }
 
@@ -1215,6 +1215,7 @@ public class GarageScene : MonoBehaviour, MsgMediator {
                 }
             }
         }
+        newCarTrans.GetComponentInChildren<Projector>().enabled = !carTweening;
 
         currentCarTrans = newCarTrans;
         curCarIdx = idx;
