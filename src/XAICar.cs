@@ -353,8 +353,11 @@ public class XAICar: XCar
 		//转变方向  根据与  目标方向的  角度决定
 		Vector3 detect = curTarget.position - trans.position;
 		float a2Target = Vector3.Angle(trans.forward, detect);
-		// More than 130° off the target means the car faces backwards; after 2 s of that it is
-		// reset.
+		// More than 130° off the target means the car faces backwards; after 2 s of that in a row
+		// it is reset.
+		if (a2Target <= 130) {
+			reverseTime = 0;
+		}
 		if (a2Target > 130) {
 			reverseTime += Time.deltaTime;
 			if (reverseTime > 2) {

@@ -90,9 +90,9 @@ public class XCar: MonoBehaviour
 	public void fixLocalEulerAngle() {
 		Vector3 localAngle = trans.localEulerAngles;
 
-		// Pitch is clamped so the nose never dips below -2°; roll beyond ±2° is snapped to the
-		// opposite 2° limit, and DeltaAngle handles the 0–360 wrap.
-		if (Mathf.DeltaAngle(localAngle.x, -2) < 0) {
+		// Pitch is clamped so it never goes below -2°; roll is clamped to ±2°, and DeltaAngle
+		// handles the 0–360 wrap.
+		if (Mathf.DeltaAngle(localAngle.x, -2) > 0) {
 			localAngle.x = -2;
 		}
 		float deltaZ = Mathf.DeltaAngle(localAngle.z, 0);

@@ -1526,6 +1526,7 @@ public class XCarController : MonoBehaviour {
     public void resetProperty (float maxSpeedKPH, float maxAcc, float maxSteerAngle) {
         originTopSpeed_ = maxSpeedKPH * XConstants.KPH2MPS;
         maxAcceleration = maxAcc;
+        this.maxSteerAngle = maxSteerAngle;
         steerAngleMaxLimit = maxSteerAngle;
     }
 

@@ -185,6 +185,7 @@ public class RaceTests {
 		float heading = ai.trans.eulerAngles.y;
 		host.hitWall("AI1", 1, 30f);
 		Assert.Equal(XCarController.CarState.DriftOver, ai.state);
+		Assert.Equal(0f, Mathf.DeltaAngle(0f, ai.trans.eulerAngles.x), 1);
 		Assert.Equal(-30f, Mathf.DeltaAngle(heading, ai.trans.eulerAngles.y), 0);
 		Vector3 flat = ai.rigid.velocity;
 		flat.y = 0;
@@ -257,6 +258,11 @@ public class RaceTests {
 	public void callsOtherScriptsMakeOnACar() {
 		RaceExample.Host host = racing(1f);
 		XCarController player = host.race.player, ai = car(host, "AI1"), ai2 = car(host, "AI2");
+		player.resetProperty(300f, 15f, 34f);
+		host.press("left", true);
+		host.wait(0.1f);
+		host.press("left", false);
+		Assert.Equal(34f * player.steerLimitCurve.Evaluate(player.currentSpeed / player.topSpeed), player.getSteerAngleMaxLimit(), 2);
 		player.addNitro(200f, Item.ItemType.NitroBlue);
 		Assert.Equal(100f, RaceExample.nitroOf(player));
 		GameObject blue = player.frontRotateCenter.GetChild(0).Find("NitroBlue").gameObject;
@@ -549,16 +555,17 @@ public class RaceRuleTests {
 		Assert.False(player2.floating);
 		Assert.InRange(player2.trans.position.y, 0f, 1f);
 
-		// An AI car facing more than 130 degrees off its target for 2 s.
+		// An AI car facing more than 130 degrees off its target for 2 s in a row; two spells of 1.5 s before, with
+		// a look at its target after each, are not.
 		host = RaceTests.racing(2f);
 		ai = host.race.cars["AI1"];
-		for (int i = 0; i < 100; i++) {
+		for (int i = 0; i < 270; i++) {
 			Vector3 away = ai.trans.position - host.race.road.pathNodes[ai.curTargetIdx].position;
 			away.y = 0;
-			ai.trans.forward = away;
+			ai.trans.forward = i < 170 && i % 85 >= 75 ? -away : away;
 			host.step();
+			Assert.False(flashing(ai));
 		}
-		Assert.False(flashing(ai));
 		host.wait(0.2f);
 		Assert.True(flashing(ai));
 	}
